@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class WeaponClass : ScriptableObject {
+    public BattleAction Attack;
+    public BattleAction Miss;
+}

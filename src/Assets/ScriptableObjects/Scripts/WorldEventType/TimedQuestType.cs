@@ -1,0 +1,4 @@
+[System.Serializable]
+public class TimedQuestType : QuestType {
+    public int TimeLimit;
+}

@@ -1,0 +1,10 @@
+public enum AdventureResult
+{
+	None,
+	PartyDestroyed,
+	PartyDestroyedBoss,
+	PartyExited,
+	Completed,
+	Annihilated,
+	Defeated
+}

@@ -1,0 +1,11 @@
+public enum MissionType
+{
+	Clear,
+	ClearMini,
+	FindExit,
+	FindTreasure,
+	FindArtifact,
+	KillCreature,
+	Rescue,
+	FinalBoss,
+}

@@ -1,0 +1,5 @@
+public enum AttackResult
+{
+	Hit,
+	Miss
+}

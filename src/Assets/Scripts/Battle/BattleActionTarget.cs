@@ -1,0 +1,8 @@
+public enum BattleActionTarget
+{
+	Target,
+	TargetGround,
+	Screen,
+	TargetOnly,
+	TargetGroundOnly,
+}

@@ -1,0 +1,6 @@
+public enum SkillResponse
+{
+	None,
+	Flash,
+	Jump,
+}

@@ -1,0 +1,6 @@
+public enum FountainType
+{
+	Stats,
+	Health,
+	Magic
+}

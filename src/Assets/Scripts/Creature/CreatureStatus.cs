@@ -1,0 +1,10 @@
+using System;
+
+[Serializable]
+public enum CreatureStatus
+{
+	Alive,
+	KO,
+	Dead,
+	Destroyed
+}

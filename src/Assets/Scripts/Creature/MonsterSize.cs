@@ -1,0 +1,7 @@
+public enum MonsterSize
+{
+	Small = 0,
+	Medium,
+	Large,
+	Boss,
+}

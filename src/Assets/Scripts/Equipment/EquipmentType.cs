@@ -1,0 +1,11 @@
+public enum EquipmentType
+{
+	Head,
+	Torso,
+	Hands,
+	Feet,
+	Accessory,
+	Weapon,
+	Shield,
+	Weapon2H
+}

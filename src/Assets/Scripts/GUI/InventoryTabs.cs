@@ -1,0 +1,8 @@
+public enum InventoryTab
+{
+	Stats,
+	Skills,
+	Equip,
+	Info,
+	Count
+}

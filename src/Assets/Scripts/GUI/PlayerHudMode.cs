@@ -1,0 +1,11 @@
+public enum PlayerHudMode
+{
+	Default,
+	Disable,
+	SelectPlayer,
+	Inventory,
+	Item,
+	Skill,
+	Target,
+	Hide,
+}

@@ -1,0 +1,11 @@
+public enum GameMode
+{
+	Start,
+	MainMenu,
+	World,
+	Town,
+	Adventure,
+	Intro,
+	Extro,
+	Credits,
+};

@@ -1,0 +1,6 @@
+public enum GolemFactoryTabs
+{
+	Stats,
+	Skills,
+	Count
+}

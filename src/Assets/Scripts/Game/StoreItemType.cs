@@ -1,0 +1,7 @@
+public enum StoreItemType
+{
+	None = 0,
+	Armor,
+	Weapon,
+	Accessories
+}

@@ -1,0 +1,11 @@
+using System;
+
+[Serializable]
+public enum QuestGoal
+{
+	None,
+	GoAndDo,
+	ReturnAndDo,
+	GoTo,
+	ReturnTo,
+}

@@ -1,0 +1,7 @@
+public enum QuestState
+{
+	Idle,
+	HasMission,
+	HasQuest,
+	Completed
+}

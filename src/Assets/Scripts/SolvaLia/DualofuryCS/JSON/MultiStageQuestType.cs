@@ -1,0 +1,13 @@
+using UnityEngine;
+using System;
+
+using System.Xml.Schema;
+using System.Xml.Serialization;
+
+#region Misc Quest / Event Support Sub-System
+[System.Serializable]
+public class MultiStageQuestType : QuestType
+{
+    public QuestType[] Stages;
+}
+#endregion

@@ -1,0 +1,6 @@
+public enum TrapDisarmResult
+{
+	Failed,
+	Success,
+	CannotDisarm,
+}

@@ -1,0 +1,12 @@
+using System;
+
+[Serializable]
+public enum GameWorldSize
+{
+	Tiny,
+	Small,
+	Normal,
+	Large,
+	Huge,
+	Enormous
+}

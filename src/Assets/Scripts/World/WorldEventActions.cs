@@ -1,0 +1,5 @@
+public enum WorldEventActions
+{
+	Set,
+	Adjust
+}

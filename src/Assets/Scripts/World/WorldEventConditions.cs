@@ -1,0 +1,9 @@
+public enum WorldEventConditions
+{
+	Equal,
+	NotEqual,
+	Less,
+	LessEqual,
+	Greater,
+	GreaterEqual
+}

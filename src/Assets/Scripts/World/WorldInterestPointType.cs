@@ -1,0 +1,11 @@
+public enum WorldInterestPointType
+{
+	Town,
+	Tower,
+	Mine,
+	Interest,
+	Treasure,
+	Outpost,
+	Pillar,
+	Forge
+}

@@ -1,0 +1,5 @@
+public enum WorldMonsterMode
+{
+	Wander,
+	Attack
+}

@@ -1,0 +1,10 @@
+using System;
+
+[Serializable]
+public enum WorldNotificationState
+{
+	New,
+	Handled,
+	InProgress,
+	Resolved
+}

@@ -1,0 +1,9 @@
+using System;
+
+[Serializable]
+public enum WorldNotificationType
+{
+	Alert,
+	Info,
+	Reward,
+}

@@ -1,0 +1,20 @@
+using System;
+
+[Serializable]
+public enum WorldObjectBaseType
+{
+	Default,
+	Town,
+	Dungeon,
+	Mine,
+	Treasure,
+	Quest,
+	TownProxy,
+	Void,
+	ThievesGuild,
+	Trainer,
+	Outpost,
+	CrystalTower,
+	Monster,
+	Interactive,
+}

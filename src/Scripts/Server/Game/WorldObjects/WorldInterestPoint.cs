@@ -1,0 +1,9 @@
+using System;
+using System.Xml.Serialization;
+
+public class WorldInterestPoint
+{
+    public WorldInterestPointType Type;
+    public Point Location;
+    public int Distance;
+}

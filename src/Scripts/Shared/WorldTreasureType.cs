@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class WorldTreasureType : WorldObjectType
+{
+    public TownResources[] Contents;
+}

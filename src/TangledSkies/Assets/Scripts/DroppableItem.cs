@@ -1,0 +1,7 @@
+using System;
+
+[Serializable]
+public class DroppableItem {
+    public float DropRate;
+    public Item Item;
+}
