@@ -1,6 +1,6 @@
 using System;
 
-public class SaveLoadVersion : Attribute
+public class SaveLoadVersion : System.Attribute
 {
 	public int Version;
 
@@ -10,7 +10,7 @@ public class SaveLoadVersion : Attribute
 	}
 }
 
-public class SaveLoadDeprecated : Attribute
+public class SaveLoadDeprecated : System.Attribute
 {
 	public int Version;
 
@@ -20,6 +20,6 @@ public class SaveLoadDeprecated : Attribute
 	}
 }
 
-public class SaveLoadSkipRead : Attribute
+public class SaveLoadSkipRead : System.Attribute
 {
 }

@@ -84,7 +84,7 @@ public class EquipmentStoreTab : StoreBuildingTab
 				canEquip = item.CanEquip(character, item.GetSlot());
 
 			// Get the condition for the character to show different things
-			GameUI.ProfileButtonMode mode = canEquip ? GameUI.ProfileButtonMode.Alive : GameUI.ProfileButtonMode.Dead;
+			GameUI.ProfileButtonMode mode = canEquip ? GameUI.ProfileButtonMode.Normal : GameUI.ProfileButtonMode.Darkened;
 			GameUI.DrawProfile( character,
 								HeroArea.x + HeroArea.width * 0.5f - GameUI.ProfileWidth * 0.5f,
 								HeroArea.y + HeroArea.height * 0.5f - GameUI.ProfileHeight * 0.5f,
@@ -139,7 +139,7 @@ public class EquipmentStoreTab : StoreBuildingTab
 				ScrollLeftPos.x,
 				ScrollLeftPos.y,
 				m_scrollLeft,
-				enableScroll ? GameUI.ButtonOptions.None : GameUI.ButtonOptions.UseDisabledTexture
+				enableScroll ? GameUI.ButtonOptions.Normal : GameUI.ButtonOptions.Disabled
 				))
 				m_activeHero = (m_activeHero - 1 + m_heroes.Count) % m_heroes.Count;
 
@@ -148,7 +148,7 @@ public class EquipmentStoreTab : StoreBuildingTab
 				ScrollRightPos.x,
 				ScrollRightPos.y,
 				m_scrollRight,
-				enableScroll2 ? GameUI.ButtonOptions.None : GameUI.ButtonOptions.UseDisabledTexture
+				enableScroll2 ? GameUI.ButtonOptions.Normal : GameUI.ButtonOptions.Disabled
 				))
 				m_activeHero = (m_activeHero + 1) % m_heroes.Count;
 		}
@@ -158,7 +158,7 @@ public class EquipmentStoreTab : StoreBuildingTab
 
 		float w = GameUI.ButtonWidth; // The width of the button
 		bool enableEquip = !IsTown; // Equipping is not offered in a town
-		if (GameUI.Button(320 - w - GameUI.ButtonSpacing, GameUI.ButtonSpacing * 4 + GameUI.ButtonHeight * 3, m_equipButton, enableEquip ? GameUI.ButtonOptions.None : GameUI.ButtonOptions.Disabled))
+		if (GameUI.Button(320 - w - GameUI.ButtonSpacing, GameUI.ButtonSpacing * 4 + GameUI.ButtonHeight * 3, m_equipButton, enableEquip ? GameUI.ButtonOptions.Normal : GameUI.ButtonOptions.Disabled))
 		{
 			m_equipMode = !m_equipMode;
 			m_selectedInventoryItem = -1;

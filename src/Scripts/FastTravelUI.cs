@@ -53,7 +53,7 @@ public class FastTravelUI : BuildingDialogUI
 			m_towns.Add(town);
 			AnimatedTextureAtlas atlas = FlowController.Instance.WorldTextures;
 			TextureAnimationEntry entry = atlas.Animations[town.Type.IconAnimations[town.Icon]];
-			m_townButtons.Add(GameUI.CreateButtonInfo(string.Empty, town.Name, WorldTiles, entry.Frames[0]));
+			m_townButtons.Add(GameUI.CreateButtonInfo(string.Empty, town.Name, WorldTiles, entry.Frames[0], KeyCommand.None));
 		}
 	}
 
@@ -107,7 +107,7 @@ public class FastTravelUI : BuildingDialogUI
 		float w = GameUI.ButtonWidth + GameUI.ButtonSpacing * 3; // To account for the price underneath
 		float h = GameUI.ButtonHeight + GameUI.ButtonSpacing + 10; // To account for the price underneath
 		int townsPerPage = (int)(townBoxInterior.width / w) * (int)(townBoxInterior.height / h);
-		if (GameUI.Button(TownRect.x + ScrollLeftOffset, TownRect.y + (TownRect.height - GameUI.ButtonHeight) / 2, m_scrollLeft, m_firstTown > 0 ? GameUI.ButtonOptions.None : GameUI.ButtonOptions.UseDisabledTexture))
+		if (GameUI.Button(TownRect.x + ScrollLeftOffset, TownRect.y + (TownRect.height - GameUI.ButtonHeight) / 2, m_scrollLeft, m_firstTown > 0 ? GameUI.ButtonOptions.Normal : GameUI.ButtonOptions.Disabled))
 		{
 			m_firstTown -= townsPerPage;
 		}
@@ -122,7 +122,7 @@ public class FastTravelUI : BuildingDialogUI
 			bool canAfford = cost <= Game.World.Resources.Gold;
 
 			// If the user can afford to travel and clicks, do it
-			if (GameUI.Button(buttonRect, m_townButtons[i], canAfford ? GameUI.ButtonOptions.None : GameUI.ButtonOptions.UseDisabledTexture))
+			if (GameUI.Button(buttonRect, m_townButtons[i], canAfford ? GameUI.ButtonOptions.Normal : GameUI.ButtonOptions.Disabled))
 			{
 				Game.World.Resources.Gold -= cost;
 				Game.World.MoveTo(m_parties[m_selectedParty], m_towns[i].Position);
@@ -149,7 +149,7 @@ public class FastTravelUI : BuildingDialogUI
 					break;
 			}
 		}
-		if (GameUI.Button(TownRect.x + TownRect.width + ScrollRightOffset, TownRect.y + (TownRect.height - GameUI.ButtonHeight) / 2, m_scrollRight, lastTownDrawn < m_towns.Count - 1 ? GameUI.ButtonOptions.None : GameUI.ButtonOptions.UseDisabledTexture))
+		if (GameUI.Button(TownRect.x + TownRect.width + ScrollRightOffset, TownRect.y + (TownRect.height - GameUI.ButtonHeight) / 2, m_scrollRight, lastTownDrawn < m_towns.Count - 1 ? GameUI.ButtonOptions.Normal : GameUI.ButtonOptions.Disabled))
 		{
 			m_firstTown += townsPerPage;
 		}

@@ -306,7 +306,7 @@ public class GolemFactoryUI : BuildingDialogUI
 			}
 			x += GameUI.ButtonSpacing + w;
 		}
-		if (m_currentTab == GolemFactoryTabs.Attributes)
+		if (m_currentTab == GolemFactoryTabs.Stats)
 		{
 			GameUIEx.DrawListToolTip = delegate(int item) {
 				return (GetAttributeCost(AttributePoints + 1) - GetAttributeCost(AttributePoints)) + " Gold";

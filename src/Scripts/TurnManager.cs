@@ -309,7 +309,7 @@ public class TurnManager : MonoBehaviour
 
                             if (party.NumLivingMembers == 0)
                             {
-                                foreach (var member in party.ActiveMembers)
+                                foreach (Character member in party.ActiveMembers)
                                 {
                                     member.Info.AdjustValue("MissionFailures", 1);
                                 }
@@ -606,7 +606,7 @@ public class TurnManager : MonoBehaviour
 
         Game.AddFame(xp/4);
     }
-    public void ShowRewardSimple(string msg, TownResources resources, List<Item> items, int xp)
+    public void ShowRewardSimple(string msg, TownResources resources, List<Item> items, int xp = 0)
     {
         ShowRewardSimple(msg, resources, items, xp, false);
     }
@@ -660,7 +660,7 @@ public class TurnManager : MonoBehaviour
         };
     }
 
-    public void ShowDialog(string title, string text, Action<string> onChoice)
+    public void ShowDialog(string title, string text, Action<string> onChoice = null)
     {
         var dialog = UIManager.ShowDialog(Dialog) as AdventureDialogUI;
 
@@ -687,7 +687,7 @@ public class TurnManager : MonoBehaviour
             playerObj.GetComponent<PlayerHud>().Reset();
 
             var party = playerObj.GetComponent<PartyComponent>().Party;
-            foreach (var member in party.ActiveMembers)
+            foreach (Character member in party.ActiveMembers)
             {
                 foreach (var b in member.Buffs)
                 {

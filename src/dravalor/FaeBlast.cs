@@ -60,7 +60,7 @@ public class FaeBlast : Skill {
     }
 
     private DamageTypes GetDamageType() {
-        return (DamageTypes)MyRandom.Range(0, (int)DamageTypes.NumTypes);
+        return (DamageTypes)MyRandom.Range(0, (int)DamageTypes.Count);
     }
 
     private Point GetDamageRange(Creature executor) {

@@ -24,13 +24,13 @@ public class PassiveBuffSkill : PassiveSkill {
         text += skill.FormatBuff("ATK", skill.StatsBuff.Attack);
         text += skill.FormatBuff("DEF", skill.StatsBuff.Defense);
         text += skill.FormatBuff("EVD", skill.StatsBuff.Dodge);
-        for (int i = 0; i < (int)Attribute.NumAttributes; ++i) {
+        for (int i = 0; i < (int)Attribute.Count; ++i) {
             Attribute attr = (Attribute)i;
             int attrValue = skill.AttributeBuff.GetAttribute(attr);
             text += skill.FormatBuff(PlayerInventoryHud.GetAttributeNameShort(attr), attrValue);
         }
 
-        for (int i = 0; i < (int)DamageTypes.NumTypes; ++i) {
+        for (int i = 0; i < (int)DamageTypes.Count; ++i) {
             DamageTypes res = (DamageTypes)i;
             int resValue = skill.ResistanceBuff.GetResistance(res);
             text += skill.FormatBuff(PlayerInventoryHud.GetResistanceName(res), resValue);

@@ -18,13 +18,13 @@ public class PermBuffSkill : Skill {
             return true;
         }
 
-        for (int i = 0; i < (int)Attribute.NumAttributes; ++i) {
+        for (int i = 0; i < (int)Attribute.Count; ++i) {
             if (buffAttributes.GetAttribute((Attribute)i) > 0) {
                 return true;
             }
         }
 
-        for (int i = 0; i < (int)DamageTypes.NumTypes; ++i) {
+        for (int i = 0; i < (int)DamageTypes.Count; ++i) {
             if (buffResistance.GetResistance((DamageTypes)i) > 0) {
                 return true;
             }
@@ -51,13 +51,13 @@ public class PermBuffSkill : Skill {
         text += FormatBuff("ATK", StatsBuff.Attack + level * StatsBuffPerLevel.Attack);
         text += FormatBuff("DEF", StatsBuff.Defense + level * StatsBuffPerLevel.Defense);
         text += FormatBuff("EVD", StatsBuff.Dodge + level * StatsBuffPerLevel.Dodge);
-        for (int i = 0; i < (int)Attribute.NumAttributes; ++i) {
+        for (int i = 0; i < (int)Attribute.Count; ++i) {
             Attribute attr = (Attribute)i;
             int attrValue = AttributeBuff.GetAttribute(attr) + AttributeBuffPerLevel.GetAttribute(attr) * level;
             text += FormatBuff(PlayerInventoryHud.GetAttributeNameShort(attr), attrValue);
         }
 
-        for (int i = 0; i < (int)DamageTypes.NumTypes; ++i) {
+        for (int i = 0; i < (int)DamageTypes.Count; ++i) {
             DamageTypes res = (DamageTypes)i;
             int resValue = ResistanceBuff.GetResistance(res) + ResistanceBuffPerLevel.GetResistance(res) * level;
             text += FormatBuff(PlayerInventoryHud.GetResistanceName(res), resValue);

@@ -101,6 +101,8 @@ public class ItemGenerator {
         }
     }
 
+    static public Item Instantiate( Item template ) { return Instantiate<Item>( template ); }
+
     static public T Instantiate<T>( Item template ) where T : Item {
         if( null == template ) {
             return null;

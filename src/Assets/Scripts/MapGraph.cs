@@ -77,6 +77,61 @@ namespace DungeonGenerator {
             Black,
         }
 
+        /// <summary>
+        /// Builds one node per open cell (start, end, room or hall) and one door node per door, linking the cells that open onto each other
+        /// </summary>
+        public void BuildGraph() {
+            var cellNodes = new Dictionary<Point, MapNode>();
+            foreach (Point p in m_map.CellLocations) {
+                if (m_map[p].IsSolid) {
+                    continue;
+                }
+
+                MapNodeType type = m_map.Rooms.Exists(r => r.Contains(p)) ? MapNodeType.Room : MapNodeType.Hall;
+                if (m_map.SpecialCells[0].Location == p) {
+                    type = MapNodeType.Start;
+                } else if (m_map.SpecialCells.Exists(sc => sc.Type == SpecialCellType.Exit && sc.Location == p)) {
+                    type = MapNodeType.End;
+                }
+                cellNodes[p] = NewNode(type, p);
+            }
+
+            //link each cell to its east and south neighbours, through a door node where there is a door
+            foreach (MapNode u in cellNodes.Values.ToList()) {
+                foreach (Direction dir in new[] { Direction.East, Direction.South }) {
+                    MapNode v;
+                    Cell cell = m_map[u.Position];
+                    if (!cellNodes.TryGetValue(m_map.MoveTo(u.Position, dir), out v)) {
+                        continue;
+                    }
+
+                    if (cell.HasDoor(dir)) {
+                        MapNode door = NewNode(MapNodeType.Door, u.Position);
+                        door.Points.Add(v.Position);
+                        door.Edges.Add(u);
+                        door.Edges.Add(v);
+                        u.Edges.Add(door);
+                        v.Edges.Add(door);
+                    } else if (!cell.HasWall(dir)) {
+                        u.Edges.Add(v);
+                        v.Edges.Add(u);
+                    }
+                }
+            }
+        }
+
+        private MapNode NewNode(MapNodeType type, Point p) {
+            MapNode node = new MapNode {
+                Id = NextId++,
+                Type = type,
+                Position = p,
+                Edges = new List<MapNode>(),
+                Points = new List<Point> { p }
+            };
+            m_nodes.Add(node);
+            return node;
+        }
+
         //Collapses cells into rooms, doors, halls, start, and end nodes
         private void SetupCollapse() {
             startedCollapse = true;

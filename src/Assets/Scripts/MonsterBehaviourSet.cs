@@ -2,35 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
-public enum BehaviourConditionTargets
-{
-    Self,
-    Ally,
-    AllAllies,
-    Enemy,
-    AllEnemies,
-}
-
-public enum BehaviourConditionRequirement
-{
-    Always,
-    HealthFull,
-    HealthThreeQuarters,
-    HealthHalf,
-    HealthQuarter,
-    HealthLow,
-    MagicFull,
-    MagicHalf,
-    MagicQuarter,
-    MagicLow,
-    BattleStage0,
-    BattleStage1,
-    BattleStage2,
-    BattleStage3,
-    Dead,
-    PartyNotFull,
-}
-
 [System.Serializable]
 public class BehaviourCondition
 {
@@ -224,7 +195,7 @@ public class MonsterBehaviour : ScriptableObject
 
         List<Creature> targets = new List<Creature>();
 
-        if (mode == SkillTargetingMode.Default)
+        if (mode == SkillTargetingMode.Self)
         {
             targets.Add(self);
         }
@@ -261,7 +232,7 @@ public class MonsterBehaviour : ScriptableObject
             }
         }
 
-        if (mode != SkillTargetingMode.Default)
+        if (mode != SkillTargetingMode.Self)
         {
             targets.RemoveAll(t => t.Status != CreatureStatus.Alive);
         }

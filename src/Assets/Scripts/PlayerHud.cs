@@ -4,18 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
 
-public enum PlayerHudMode
-{
-	Default,
-	Skill,
-	Item,
-	SelectPlayer,
-	Target,
-	Disable,
-	Hide,
-	Inventory,	
-}
-
 [RequireComponent(typeof(PlayerInventoryHud))]
 public class PlayerHud : MonoBehaviour
 {
@@ -72,7 +60,7 @@ public class PlayerHud : MonoBehaviour
 	private ButtonInfo[] Buttons;
 	
 	private void Start() {
-		UIRect = new Rect(0, 0, GameUI.VirtualResolutionWidth, GameUI.VirtualResolutionHeight);
+		UIRect = new Rect(0, 0, GameUI.ScreenWidth, GameUI.ScreenHeight);
 		
 		m_modifiers = new List<VisualModifier>();
 		m_inventory = GetComponent<PlayerInventoryHud>();
@@ -194,7 +182,7 @@ public class PlayerHud : MonoBehaviour
 			return;
 		}
         
-        if (TurnManager.TurnModes.Normal == TurnManager.Instance.Mode) {
+        if (TurnManager.TurnModes.Adventure == TurnManager.Instance.Mode) {
 			if (GameUI.KeyPressed(KeyCommand.Save)) 
 			{
 				MissionManager adv = GameObject.Find("AdventureManager").GetComponent<MissionManager>();
@@ -247,7 +235,7 @@ public class PlayerHud : MonoBehaviour
 				enabled = enabled && CanPlayerSelect((Creature)c);
 			}
 			
-			float x = (float)(i % 2) * (GameUI.VirtualResolutionWidth - GameUI.BattleProfileWidth) + GameUI.BattleProfileOffsetX * (1 - (i % 2) * 2);
+			float x = (float)(i % 2) * (GameUI.ScreenWidth - GameUI.BattleProfileWidth) + GameUI.BattleProfileOffsetX * (1 - (i % 2) * 2);
 			float y = GameUI.BattleProfileHeight * row + GameUI.BattleProfileOffsetY;
 			
 			bool clicked = false;
@@ -278,7 +266,7 @@ public class PlayerHud : MonoBehaviour
 						OnPlayerSelected(c);
 						return;
 					}
-				} else if (TurnManager.TurnModes.Normal == TurnManager.Instance.Mode) {
+				} else if (TurnManager.TurnModes.Adventure == TurnManager.Instance.Mode) {
 					// ... or we're waiting to select a character, select this one
 					if (Mode == PlayerHudMode.Default) {
 						Mode = PlayerHudMode.SelectPlayer;
@@ -348,14 +336,14 @@ public class PlayerHud : MonoBehaviour
 		for(int i = Party.Members.Count; i < MaxCreatureSlots; i++ ) {
 			int row = i / 2;
 			GameUI.DrawBattleProfile((Character)null,
-			                         (float)(i % 2) * (GameUI.VirtualResolutionWidth - GameUI.BattleProfileWidth), 
+			                         (float)(i % 2) * (GameUI.ScreenWidth - GameUI.BattleProfileWidth), 
 			                         GameUI.BattleProfileHeight * row, 
 			                         true, 
 			                         false);
 		}
 		
 		// If there we're waiting to select an action, do so now
-		if (TurnManager.TurnModes.Normal == TurnManager.Instance.Mode)
+		if (TurnManager.TurnModes.Adventure == TurnManager.Instance.Mode)
 		{
 			Character player = Party.ActiveMembers.Where(c => c.Active).FirstOrDefault() as Character;
 			
@@ -363,7 +351,7 @@ public class PlayerHud : MonoBehaviour
 			if (Mode == PlayerHudMode.Default || Mode == PlayerHudMode.SelectPlayer) {
 				if (null != player) {
 					TurnManager.Instance.Paused = true;
-					float x = (float)(index % 2) * (GameUI.VirtualResolutionWidth - GameUI.BattleProfileWidth);
+					float x = (float)(index % 2) * (GameUI.ScreenWidth - GameUI.BattleProfileWidth);
 					
 					// Determine where the action menu should start
 					if (index % 2 == 0) {
@@ -396,7 +384,7 @@ public class PlayerHud : MonoBehaviour
 					}
 					
 					// Center the cancel button at the bottom
-					if (GameUI.Button((GameUI.VirtualResolutionWidth - GameUI.ButtonWidth) * 0.5f, GameUI.VirtualResolutionHeight - GameUI.ButtonHeight - GameUI.ButtonSpacing * 3, GameUI.CancelButton)) {
+					if (GameUI.Button((GameUI.ScreenWidth - GameUI.ButtonWidth) * 0.5f, GameUI.ScreenHeight - GameUI.ButtonHeight - GameUI.ButtonSpacing * 3, GameUI.CancelButton)) {
 						// Unselect the player
 						if (null != OnDone) {
 							OnDone();
@@ -429,17 +417,17 @@ public class PlayerHud : MonoBehaviour
 			// Nothing to draw while disabled
 		} else if (Mode == PlayerHudMode.Target) {
 			// If we are selecting a target, show a cancel option
-			if (GameUI.Button((GameUI.VirtualResolutionWidth - GameUI.ButtonWidth) * 0.5f, 120f + GameUI.ButtonHeight, GameUI.CancelButton)) {
+			if (GameUI.Button((GameUI.ScreenWidth - GameUI.ButtonWidth) * 0.5f, 120f + GameUI.ButtonHeight, GameUI.CancelButton)) {
 				OnSelectionCancel();
 			}
 		} else if (Game.CurrentMode != GameMode.Adventure) {
-			if (GameUI.Button((GameUI.VirtualResolutionWidth - GameUI.ButtonWidth) * 0.5f, GameUI.VirtualResolutionHeight - GameUI.ButtonHeight - GameUI.ButtonSpacing * 3, GameUI.CancelButton)) {
+			if (GameUI.Button((GameUI.ScreenWidth - GameUI.ButtonWidth) * 0.5f, GameUI.ScreenHeight - GameUI.ButtonHeight - GameUI.ButtonSpacing * 3, GameUI.CancelButton)) {
 				Mode = PlayerHudMode.Default;
 				OnDone();
 			}
 		} else {
 			if (Mode == PlayerHudMode.Default && Game.CurrentMode == GameMode.Adventure) {
-            if (TurnManager.TurnModes.Normal == TurnManager.Instance.Mode || TurnManager.Instance.Mode == TurnManager.TurnModes.InteractUI) {
+            if (TurnManager.TurnModes.Adventure == TurnManager.Instance.Mode || TurnManager.Instance.Mode == TurnManager.TurnModes.InteractUI) {
                 if (null == UIManager.CurrentDialog && !TurnManager.Instance.Paused && null == m_inventory.SelectedCharacter) {
     				int columns = 2;
     				int rows = Buttons.Length / columns; // two rows, for now
@@ -475,7 +463,7 @@ public class PlayerHud : MonoBehaviour
     					float spacing = GameUI.ButtonSpacing * 4;
     					
     					// Determine where the action menu should start
-    					float x = (GameUI.VirtualResolutionWidth - (rows * GameUI.ButtonWidth + (rows - 1) * spacing)) * 0.5f;
+    					float x = (GameUI.ScreenWidth - (rows * GameUI.ButtonWidth + (rows - 1) * spacing)) * 0.5f;
     					x += (i % rows) * (GameUI.ButtonWidth + spacing);
     					
     					if (GameUI.Button(x, y, Buttons[i], options)) {

@@ -770,7 +770,7 @@ public class WorldUI : MonoBehaviour
 				SetView(town.Position);
 				return;
 			}
-			else if(GameUI.Button(townButton, m_townButtons[i]))
+			else if(GameUI.Button(townButton, m_townButtons[i], GameUI.ButtonOptions.Normal))
 			{
 				SetView(town.Position);
 				if(town.WantInteraction(null)) {
@@ -877,15 +877,15 @@ public class WorldUI : MonoBehaviour
 						else {
 							AnimatedTextureAtlas atlas = (AnimatedTextureAtlas)m_renderer.TileSet;
 							TextureAtlasEntry entry = wp.Icon;
-							if (Game.World.Terrain[wp.Position] == TerrainTypes.Water) {
+							if (Game.World.Terrain[wp.Position] == (byte)TerrainType.Water) {
 								entry = wp.BoatIcon;
 							}
-							int index = Array.IndexOf(atlas.Entries, entry);
+							int entryIndex = Array.IndexOf(atlas.Entries, entry);
 							string description = "Select Party";
 							if (m_multiselectedParty == wp) {
 								description = "View Party";
 							}
-							icon = GameUI.CreateButtonInfo(string.Empty, description, atlas, index, KeyCommand.None);
+							icon = GameUI.CreateButtonInfo(string.Empty, description, atlas, entryIndex, KeyCommand.None);
 						}
 					}
 					else {

@@ -346,7 +346,7 @@ class WorldGenerator
     {
         SingleTownPlacementCount++;
         
-        if (terrain[townPos] != (byte)TerrainType.Default)
+        if (terrain[townPos] != (byte)TerrainType.Water)
         {
             List<Point> neighbours = terrain.Neighbours(townPos);
             List<Point> neighbours2 = new List<Point>(neighbours);
@@ -354,7 +354,7 @@ class WorldGenerator
             {
                 neighbours2.AddRange(terrain.Neighbours(n));
             }
-            var sum = neighbours2.Sum(np => terrain[np] == (byte)TerrainType.Default ? 1 : 0);
+            var sum = neighbours2.Sum(np => terrain[np] == (byte)TerrainType.Water ? 1 : 0);
             if (sum < (neighbours2.Count / 3))
             {
                 return true;
@@ -441,7 +441,7 @@ class WorldGenerator
             p.Y = Mathf.Clamp(p.Y, 0, computerHeight - 1);
 
             // Make sure the point is on land, not taken and not neighbouring a taken point and not too close to another outpost
-            while (terrain[p] == (byte)TerrainType.Default || existingPoints[p.X, p.Y] || terrain.Neighbours(p).Exists(n => existingPoints[n.X, n.Y]) || outposts.FindIndex(mp => PointEx.DistanceSqr(mp, p) < 6) != -1)
+            while (terrain[p] == (byte)TerrainType.Water || existingPoints[p.X, p.Y] || terrain.Neighbours(p).Exists(n => existingPoints[n.X, n.Y]) || outposts.FindIndex(mp => PointEx.DistanceSqr(mp, p) < 6) != -1)
             {
                 p += new Point(Rng.Next(-1, 2), Rng.Next(-1, 2));
                 if (!terrain.IsPointValid(p))
@@ -463,7 +463,7 @@ class WorldGenerator
             {
                 // Scatter towers around the map
                 Point p = new Point((i % 2) * (computerWidth * 6 / 8) + computerWidth / 8, (i / 2) * (computerHeight * 6 / 8) + computerHeight / 8);
-                while (terrain[p] == (byte)TerrainType.Default || existingPoints[p.X, p.Y])
+                while (terrain[p] == (byte)TerrainType.Water || existingPoints[p.X, p.Y])
                 {
                     p += new Point(Rng.Next(-1, 2), Rng.Next(-1, 2));
                     if (!terrain.IsPointValid(p))
@@ -506,7 +506,7 @@ class WorldGenerator
             Point p = new Point(computerWidth / 2 + (int)offsetX, computerHeight / 2 + (int)offsetY);
 
             //Make sure the point is on land and not taken
-            while (!terrain.IsPointValid(p) || terrain[p] == (byte)TerrainType.Default || existingPoints[p.X, p.Y])
+            while (!terrain.IsPointValid(p) || terrain[p] == (byte)TerrainType.Water || existingPoints[p.X, p.Y])
             {
                 p += new Point(Rng.Next(-1, 2), Rng.Next(-1, 2));
                 if (!terrain.IsPointValid(p))
@@ -537,7 +537,7 @@ class WorldGenerator
             Point p = new Point(computerWidth / 2 + (int)offsetX, computerHeight / 2 + (int)offsetY);
 
             //Make sure the point is on land, not taken and not too close to another mine
-            while (terrain[p] == (byte)TerrainType.Default || existingPoints[p.X, p.Y] || mines.FindIndex(mp => PointEx.DistanceSqr(mp, p) < 4) != -1)
+            while (terrain[p] == (byte)TerrainType.Water || existingPoints[p.X, p.Y] || mines.FindIndex(mp => PointEx.DistanceSqr(mp, p) < 4) != -1)
             {
                 p += new Point(Rng.Next(-1, 2), Rng.Next(-1, 2));
                 if (!terrain.IsPointValid(p))
@@ -566,7 +566,7 @@ class WorldGenerator
                 {
                     Point p = new Point(myY + Rng.Next(-variance, variance + 1), myX + Rng.Next(-variance, variance + 1));
 
-                    bool fail = !terrain.IsPointValid(p) || terrain[p] == (byte)TerrainType.Default || existingPoints[p.X, p.Y];
+                    bool fail = !terrain.IsPointValid(p) || terrain[p] == (byte)TerrainType.Water || existingPoints[p.X, p.Y];
                     if (!fail)
                     {
                         AddWorldInterestPoint(points, existingPoints, terrain, WorldInterestPointType.Interest, p, pather.GetTileDistance(townPos, p), false);
@@ -596,7 +596,7 @@ class WorldGenerator
                     {
                         Point p = new Point(myY + Rng.Next(-variance, variance + 1), myX + Rng.Next(-variance, variance + 1));
 
-                        bool fail = !terrain.IsPointValid(p) || terrain[p] == (byte)TerrainType.Default || existingPoints[p.X, p.Y];
+                        bool fail = !terrain.IsPointValid(p) || terrain[p] == (byte)TerrainType.Water || existingPoints[p.X, p.Y];
                         if (!fail)
                         {
                             AddWorldInterestPoint(points, existingPoints, terrain, WorldInterestPointType.Treasure, p, pather.GetTileDistance(townPos, p), false);

@@ -64,7 +64,7 @@ public class Building : IXmlSerializable
                 {
                     AnimatedTextureAtlas atlas = FlowController.Instance.WorldTextures;
                     TextureAnimationEntry anim = atlas.FindAnimation( Type.WorldIconName );
-                    m_upgradeBtn = GameUI.CreateButtonInfo( "Upgrade", "Upgrade Building", atlas, anim.Frames[0] );
+                    m_upgradeBtn = GameUI.CreateButtonInfo( "Upgrade", "Upgrade Building", atlas, anim.Frames[0], KeyCommand.None );
                     m_upgradeBtn.Options = GameUI.ButtonOptions.ForceBackground;
                 }
                 return m_upgradeBtn;

@@ -85,7 +85,7 @@ public class ArenaTab : CharacterSelectTab
         mm.CurrentMission = MissionType.ClearMini;
 
         TurnManager tm = GameObject.Find("AdventureManager").GetComponent<TurnManager>();
-        tm.AdventureType = IsTown ? AdventureType.Town : AdventureType.World;
+        tm.AdventureType = IsTown ? AdventureType.SoloDungeonTown : AdventureType.SoloDungeonWorld;
         tm.OnEndAdventure = ExitDungeon;
 
         Game.SetMode(GameMode.Adventure);

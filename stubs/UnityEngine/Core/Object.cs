@@ -139,6 +139,7 @@ namespace UnityEngine
 			return c;
 		}
 		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
+		public Component AddComponent(string className) { return AddComponent(Cloner.FindType(className)); }
 
 		public Component GetComponent(Type type) { return m_components.FirstOrDefault(c => type.IsInstanceOfType(c) && c); }
 		public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
@@ -165,6 +166,7 @@ namespace UnityEngine
 		public Collider collider { get { return GetComponent<Collider>(); } }
 		public AudioSource audio { get { return GetComponent<AudioSource>(); } }
 		public Camera camera { get { return GetComponent<Camera>(); } }
+		public Light light { get { return GetComponent<Light>(); } }
 		public Animation animation { get { return GetComponent<Animation>(); } }
 		public ParticleSystem particleSystem { get { return GetComponent<ParticleSystem>(); } }
 
@@ -239,6 +241,7 @@ namespace UnityEngine
 		public Collider collider { get { return m_gameObject.collider; } }
 		public AudioSource audio { get { return m_gameObject.audio; } }
 		public Camera camera { get { return m_gameObject.camera; } }
+		public Light light { get { return m_gameObject.light; } }
 		public Animation animation { get { return m_gameObject.animation; } }
 		public ParticleSystem particleSystem { get { return m_gameObject.particleSystem; } }
 

@@ -71,8 +71,13 @@ namespace UnityEngine
 	}
 	public class MeshRenderer : Renderer {}
 
+	public class Font : Object
+	{
+		public Material material { get; set; } = new Material();
+	}
 	public class TextMesh : Component
 	{
+		public Font font { get; set; }
 		public string text { get; set; }
 		public Color color { get; set; } = Color.white;
 	}
@@ -83,6 +88,7 @@ namespace UnityEngine
 		public static Camera current { get { return main; } }
 		public float fieldOfView { get; set; } = 60;
 		public Color backgroundColor { get; set; }
+		public Rect rect { get; set; } = new Rect(0, 0, 1, 1);
 		public Rect pixelRect { get { return new Rect(0, 0, Screen.width, Screen.height); } }
 		public Ray ScreenPointToRay(Vector3 position) { return new Ray(transform.position, transform.forward); }
 	}
@@ -117,12 +123,21 @@ namespace UnityEngine
 		public void PlayOneShot(AudioClip clip) {}
 		public void PlayOneShot(AudioClip clip, float volumeScale) {}
 	}
+	public class Light : Behaviour
+	{
+		public float intensity { get; set; } = 1;
+		public float range { get; set; } = 10;
+	}
+
 	public static class AudioListener
 	{
 		public static float volume { get; set; } = 1;
 	}
 
-	public class AnimationClip : Object {}
+	public class AnimationClip : Object
+	{
+		public float length { get; set; } = 1;
+	}
 	/// Keeps the name of the clip it was last told to play; nothing moves.
 	public class Animation : Behaviour, IEnumerable
 	{
@@ -147,6 +162,7 @@ namespace UnityEngine
 	public class ParticleSystem : Component
 	{
 		public float duration { get; set; } = 5;
+		public bool enableEmission { get; set; } = true;
 	}
 
 	public class Collider : Component

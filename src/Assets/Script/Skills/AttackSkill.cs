@@ -11,7 +11,7 @@ public class AttackSkill : BaseAttackSkill {
 
         foreach( var t in targets ) {
             var target = t;
-            if( StatusEffects.None != target.Status ) {
+            if( CreatureStatus.Alive != target.Status ) {
                 target = manager.SelectDefaultTarget( executor );
             }
             if( target != null ) {

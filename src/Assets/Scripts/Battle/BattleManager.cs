@@ -972,7 +972,7 @@ public class BattleManager : MonoBehaviour
 
 
         // Select Auto Battle button
-        GameUI.ButtonOptions auto = (GameUI.ButtonOptions)((int)GameUI.ButtonOptions.Default & ~(int)GameUI.ButtonOptions.Enabled);
+        GameUI.ButtonOptions auto = (GameUI.ButtonOptions)((int)GameUI.ButtonOptions.Normal & ~(int)GameUI.ButtonOptions.Normal);
         if (IsAutoBattle)
         {
             auto = GameUI.ButtonOptions.Silent;
@@ -1083,8 +1083,8 @@ public class BattleManager : MonoBehaviour
                     StatusEffects effect = (StatusEffects)(1 << it);
                     if (effect == (creature.StatusEffects & effect))
                     {
-                        TextureAtlasEntry icon = GameUI.FindIcon(IconTypes.PoisonStatus + it);
-                        GameUI.DrawTexture(GameUI.Icons, icon, x0, y);
+                        TextureAtlasEntry icon = GameUI.FindIcon(IconTypes.StatusBless + it);
+                        GameUI.DrawTexture(GameUI.Icons, icon, x0, y, TextAlignment.Left);
                         x0 += 8;
                     }
                 }

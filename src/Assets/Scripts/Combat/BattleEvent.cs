@@ -143,7 +143,7 @@ public class BattleEventDamage : BattleEventTargeted
 				}
 			}
 
-			if ( CreatureStatus.Healthy != target.Status )
+			if ( CreatureStatus.Alive != target.Status )
 			{
 				// Creature is dead
 				if ( target is Monster )

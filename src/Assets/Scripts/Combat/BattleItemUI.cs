@@ -37,7 +37,7 @@ public class BattleItemUI : BattleMenuUI<Item>
 			if ( ( useableItem.Skill is TrainingSkill ) )
 			{
 				TrainingSkill tSkill = useableItem.Skill as TrainingSkill;
-				if ( SkillTarget.Target == tSkill.Targeting )
+				if ( SkillTargetingMode.Self == tSkill.Targeting )
 				{
 					return ( useableItem.Skill.CanExecute( null ) && tSkill.CanTarget( Executor ) );
 				}

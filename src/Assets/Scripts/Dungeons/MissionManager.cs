@@ -80,7 +80,7 @@ public class MissionManager : MonoBehaviour
 			foreach(Transform t in Dungeon.Instance.Players)
 			{
 				PartyComponent p = t.GetComponent<PartyComponent>();
-				foreach(var c in p.Party.ActiveMembers)
+				foreach(Character c in p.Party.ActiveMembers)
 				{
 					c.Info.AdjustValue("MissionsCompleted", 1);
 				}
@@ -129,7 +129,7 @@ public class MissionManager : MonoBehaviour
 
     public void ExitDungeon()
     {
-        TurnManager.Instance.EndAdventure(m_missionComplete ? AdventureResult.Completed : AdventureResult.Retreated);
+        TurnManager.Instance.EndAdventure(m_missionComplete ? AdventureResult.Completed : AdventureResult.PartyExited);
     }
 
     public void FoundArtifact()

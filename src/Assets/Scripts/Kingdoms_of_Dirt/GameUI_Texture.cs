@@ -35,20 +35,20 @@ public partial class GameUI : MonoBehaviour
         s_iconIndices[(int)IconTypes.Gold] = s_iconTexture.FindIndex("gold");
         s_iconIndices[(int)IconTypes.Wood] = s_iconTexture.FindIndex("wood");
         s_iconIndices[(int)IconTypes.Stone] = s_iconTexture.FindIndex("stone");
-        s_iconIndices[(int)IconTypes.Gems] = s_iconTexture.FindIndex("gems");
+        s_iconIndices[(int)IconTypes.Crystal] = s_iconTexture.FindIndex("gems");
 
         s_iconIndices[(int)IconTypes.Ok] = s_iconTexture.FindIndex("ok");
         s_iconIndices[(int)IconTypes.Cancel] = s_iconTexture.FindIndex("cancel");
 
-        s_iconIndices[(int)IconTypes.ArrowUp] = s_iconTexture.FindIndex("up");
-        s_iconIndices[(int)IconTypes.ArrowRight] = s_iconTexture.FindIndex("right");
-        s_iconIndices[(int)IconTypes.ArrowRightTurn] = s_iconTexture.FindIndex("right_turn");
-        s_iconIndices[(int)IconTypes.ArrowDown] = s_iconTexture.FindIndex("down");
-        s_iconIndices[(int)IconTypes.ArrowLeft] = s_iconTexture.FindIndex("left");
-        s_iconIndices[(int)IconTypes.ArrowLeftTurn] = s_iconTexture.FindIndex("left_turn");
+        s_iconIndices[(int)IconTypes.Up] = s_iconTexture.FindIndex("up");
+        s_iconIndices[(int)IconTypes.Right] = s_iconTexture.FindIndex("right");
+        s_iconIndices[(int)IconTypes.RightTurn] = s_iconTexture.FindIndex("right_turn");
+        s_iconIndices[(int)IconTypes.Down] = s_iconTexture.FindIndex("down");
+        s_iconIndices[(int)IconTypes.Left] = s_iconTexture.FindIndex("left");
+        s_iconIndices[(int)IconTypes.LeftTurn] = s_iconTexture.FindIndex("left_turn");
 
         s_iconIndices[(int)IconTypes.Map] = s_iconTexture.FindIndex("map");
-        s_iconIndices[(int)IconTypes.Wait] = s_iconTexture.FindIndex("wait");
+        s_iconIndices[(int)IconTypes.Hourglass] = s_iconTexture.FindIndex("wait");
         s_iconIndices[(int)IconTypes.Move] = s_iconTexture.FindIndex("move");
         s_iconIndices[(int)IconTypes.World] = s_iconTexture.FindIndex("world");
         s_iconIndices[(int)IconTypes.Settings] = s_iconTexture.FindIndex("settings");
@@ -57,15 +57,15 @@ public partial class GameUI : MonoBehaviour
 		s_iconIndices[(int)IconTypes.Save] = s_iconTexture.FindIndex("save");
 		s_iconIndices[(int)IconTypes.Load] = s_iconTexture.FindIndex("load");
 
-		s_iconIndices[(int)IconTypes.ReportBug] = s_iconTexture.FindIndex("bug");
+		s_iconIndices[(int)IconTypes.Bug] = s_iconTexture.FindIndex("bug");
 
 		s_iconIndices[(int)IconTypes.Plus] = s_iconTexture.FindIndex("plus");
 		s_iconIndices[(int)IconTypes.Minus] = s_iconTexture.FindIndex("minus");
-		s_iconIndices[(int)IconTypes.DisabledPlus] = s_iconTexture.FindIndex("plus_disabled");
-		s_iconIndices[(int)IconTypes.DisabledMinus] = s_iconTexture.FindIndex("minus_disabled");
+		s_iconIndices[(int)IconTypes.PlusDisabled] = s_iconTexture.FindIndex("plus_disabled");
+		s_iconIndices[(int)IconTypes.MinusDisabled] = s_iconTexture.FindIndex("minus_disabled");
 
         s_iconIndices[(int)IconTypes.Build] = s_iconTexture.FindIndex("build");
-        s_iconIndices[(int)IconTypes.Upgrade] = s_iconTexture.FindIndex("upgrade");
+        s_iconIndices[(int)IconTypes.UpgradeBuilding] = s_iconTexture.FindIndex("upgrade");
         s_iconIndices[(int)IconTypes.Buy] = s_iconTexture.FindIndex("buy");
         s_iconIndices[(int)IconTypes.Sell] = s_iconTexture.FindIndex("sell");
         s_iconIndices[(int)IconTypes.BuySell] = s_iconTexture.FindIndex("buy_sell");

@@ -254,7 +254,7 @@ public partial class GameUI : MonoBehaviour
 		}
 		else
 		{
-			if (c.Status != StatusTypes.OK)
+			if (c.Status != CreatureStatus.Alive)
 			{
 				GUI.color = Instance.PortraitDeadTintBG;
 			}
@@ -295,7 +295,7 @@ public partial class GameUI : MonoBehaviour
 			}
 		}
 
-		if (c.Status != StatusTypes.OK || !selectable)
+		if (c.Status != CreatureStatus.Alive || !selectable)
 		{
 			GUI.color = Instance.PortraitDeadTintFG;
 		}
@@ -559,7 +559,7 @@ public partial class GameUI : MonoBehaviour
 		DrawTexture(s_iconTexture, index, x1, y1 + iconOffset, TextAlignment.Right);
 		Label(x1 - labelOffset, y1, resources.Gold.ToString(), TextAlignment.Right);
 
-		index = s_iconIndices[(int)IconTypes.Gems];
+		index = s_iconIndices[(int)IconTypes.Crystal];
 		DrawTexture(s_iconTexture, index, x2, y2 + iconOffset, TextAlignment.Right);
 		Label(x2 - labelOffset, y2, resources.Crystal.ToString(), TextAlignment.Right);
 	}
@@ -576,7 +576,7 @@ public partial class GameUI : MonoBehaviour
 
 		y += ySpacing;
 
-		index = s_iconIndices[(int)IconTypes.Gems];
+		index = s_iconIndices[(int)IconTypes.Crystal];
 		DrawTexture(s_iconTexture, index, x, y + iconOffset, TextAlignment.Right);
 		Label(x - labelOffset, y, resources.Crystal.ToString(), TextAlignment.Right);
 		y += ySpacing;

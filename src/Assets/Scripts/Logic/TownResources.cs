@@ -26,4 +26,9 @@ public class TownResources
 	{
 		return new TownResources { Gold = l.Gold + r.Gold, Crystal = l.Crystal + r.Crystal };
 	}
+
+	public string GetTreasureDescription()
+	{
+		return GameUIEx.GetTreasureDescription(this);
+	}
 }

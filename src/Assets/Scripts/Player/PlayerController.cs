@@ -1,12 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-public enum UserActions
-{
-    Move,
-    Turn,
-    Idle
-}
 public class UserAction
 {
     public UserActions action;
@@ -58,7 +52,7 @@ public class PlayerController : MonoBehaviour
         if (TurnManager.Instance.Paused)
             return;
 
-        if (TurnManager.Instance.Mode != TurnMode.PlayerTurn)
+        if (TurnManager.Instance.Mode != TurnManager.TurnModes.Adventure)
         {
             // Ignore user input.
             m_nextAction = null;

@@ -204,7 +204,7 @@ public class MainMenu : MonoBehaviour {
 		case GameWorldSize.Small:
 			return "A decent size, lots to see.";
 		default:
-		case GameWorldSize.Standard:
+		case GameWorldSize.Normal:
 			return "Standard sized world.";
 		case GameWorldSize.Large:
 			return "Provide dozens of hours of exploration.";

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
-using Point = DungeonGenerator.Point;
 
 public class MapUI : MonoBehaviour {
 	public Color SwitchOn = Color.green;
@@ -236,7 +235,7 @@ public class MapUI : MonoBehaviour {
 			}
 			
 			int icon = -1;
-			if (sc.Type == DungeonGenerator.SpecialCellType.Enter) {
+			if (sc.Type == DungeonGenerator.SpecialCellType.Entrance) {
 				if (Dungeon.Instance.Style.Settings.floorsGoDown) {
 					icon = m_floorUpArrow;
 				}

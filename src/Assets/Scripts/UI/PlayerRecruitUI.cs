@@ -176,7 +176,7 @@ public class PlayerRecruitUI : UIDialog
                      SelectedCharacter.Name + " is a level " +
                      SelectedCharacter.Level + " " + SelectedCharacter.ClassName);
 
-        if (m_currentTab == PlayerRecruitTabs.Character)
+        if (m_currentTab == PlayerRecruitTabs.Stats)
         {
             // Draw the custom text above the character and class choices segment
             GameUI.Label(DialogArea.center.x, dialogTextBorder.y + 2, RecruitMessagePrefix, TextAlignment.Center);
@@ -226,7 +226,7 @@ public class PlayerRecruitUI : UIDialog
         }
 
         //Draw the stuff in the middle depending on currently selected app
-        if (m_currentTab == PlayerRecruitTabs.Character)
+        if (m_currentTab == PlayerRecruitTabs.Stats)
         {
             GUI.Box(StatsArea, string.Empty);
             DrawStats(StatsArea);

@@ -22,6 +22,9 @@ public class WorldObject : WorldEntity
 	{
 	}
 
+	protected static UnityEngine.Object Instantiate(UnityEngine.Object original) { return UnityEngine.Object.Instantiate(original); }
+	protected static void Destroy(UnityEngine.Object obj) { UnityEngine.Object.Destroy(obj); }
+
 	protected WorldObject(WorldObjectType type, Point position)
 		: base(position)
 	{

@@ -658,7 +658,7 @@ public class GameUIEx : MonoBehaviour {
 	// Static Methods
 	//
 	
-	public static string GetTreasureDescription(TownResources resources, List<Item> items, int xp)
+	public static string GetTreasureDescription(TownResources resources, List<Item> items = null, int xp = 0)
 	{
 		string description = string.Empty;
 		

@@ -39,7 +39,7 @@ public class GameCreationUI : UIDialog
             case GameWorldSize.Small:
                 return "A decent size, lots to see.";
 
-            case GameWorldSize.Medium:
+            case GameWorldSize.Normal:
                 return "Standard sized world.";
 
             case GameWorldSize.Large:

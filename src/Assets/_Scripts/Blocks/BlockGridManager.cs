@@ -159,7 +159,7 @@ public class BlockGridManager : MonoBehaviour
 			if (obj != mover && obj.Position == toPos) {
 				if (obj.MonsterCannotEnter && mover.gameObject.GetComponent<MonsterWander>() != null) {
 					return obj.gameObject;
-				} else if (obj.gameObject.layer == mover.gameObject.layer || obj.gameObject.layer == (int)GameManager.Layers.HarvestableMaterial) {
+				} else if (obj.gameObject.layer == mover.gameObject.layer || obj.gameObject.layer == (int)GameManager.Layers.SolidItem) {
 					return obj.gameObject;
 				}
 			}
@@ -199,7 +199,7 @@ public class BlockGridManager : MonoBehaviour
 		for (int i = 0; i < m_movers.Count; ++i) {
 			for (int j = 0; j < m_movers.Count; ++j) {
 				if (i != j && 
-				    m_movers[i].gameObject.layer == (int)GameManager.Layers.Char && 
+				    m_movers[i].gameObject.layer == (int)GameManager.Layers.Creature && 
 				    m_movers[i].Position == m_movers[j].Position && 
 				    m_movers[i].gameObject.layer == m_movers[j].gameObject.layer) {
 					throw new Exception(string.Format("Error: two objects in one place: {0} & {1} ({2})", m_movers[i], m_movers[j], m_movers[i].Position));

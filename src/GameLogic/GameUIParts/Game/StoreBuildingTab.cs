@@ -314,7 +314,7 @@ public class StoreBuildingTab : BuildingTab
 		if (m_selectedStoreItem != -1)
 		{
 			if (GameUI.Button(320f - GameUI.ButtonWidth - GameUI.ButtonSpacing, GameUI.ButtonSpacing * 2 + GameUI.ButtonHeight,
-				m_buyButton, IsTown ? (GameUI.ButtonOptions.Disable | GameUI.ButtonOptions.Townhall) : GameUI.ButtonOptions.Default))
+				m_buyButton, IsTown ? (GameUI.ButtonOptions.Disabled | GameUI.ButtonOptions.ForceBackground) : GameUI.ButtonOptions.Normal))
 			{
 				BuySelectedItem();
 			}
@@ -322,7 +322,7 @@ public class StoreBuildingTab : BuildingTab
 		else if (m_selectedInventoryItem != -1)
 		{
 			if (GameUI.Button(320f - GameUI.ButtonWidth - GameUI.ButtonSpacing, GameUI.ButtonSpacing * 3 + GameUI.ButtonHeight * 2,
-				m_sellButton, IsTown ? (GameUI.ButtonOptions.Disable | GameUI.ButtonOptions.Townhall) : GameUI.ButtonOptions.Default))
+				m_sellButton, IsTown ? (GameUI.ButtonOptions.Disabled | GameUI.ButtonOptions.ForceBackground) : GameUI.ButtonOptions.Normal))
 			{
 				SellSelectedItem();
 			}

@@ -92,7 +92,7 @@ public class PromotionTrialTab : CharacterSelectTab
 
         // Setup the adventure manager.
         TurnManager tm = GameObject.Find("AdventureManager").GetComponent<TurnManager>();
-        tm.AdventureType = IsTown ? AdventureType.Town : AdventureType.Dungeon;
+        tm.AdventureType = IsTown ? AdventureType.SoloDungeonTown : AdventureType.Dungeon;
         tm.OnEndAdventure = ExitDungeon;
 
         // Enter the dungeon!

@@ -830,7 +830,7 @@ public class Dungeon : MonoBehaviour
                 }
                 else
                 {
-                    Point towerStart = new DungeonGenerator.Point(0, 0);
+                    Point towerStart = new Point(0, 0);
 
                     if (j > 0)
                     {
@@ -1134,7 +1134,7 @@ public class Dungeon : MonoBehaviour
                 }
                 else
                 {
-                    Point towerStart = new DungeonGenerator.Point(0, 0);
+                    Point towerStart = new Point(0, 0);
 
                     if (j > 0)
                     {
@@ -2235,7 +2235,7 @@ public class Dungeon : MonoBehaviour
         {
             BattlePosition pos = (i % 2 == 0) ? BattlePosition.Left : BattlePosition.Right;
 
-            BattleRow row = (i < 2) ? BattleRow.Front : BattleRow.Back;
+            BattleRow row = (i < 2) ? BattleRow.Front : BattleRow.Rear;
             if ((numMonsters & 1) == 1)
             {
                 if (i >= 2)

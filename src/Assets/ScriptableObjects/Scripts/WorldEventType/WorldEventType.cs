@@ -123,7 +123,7 @@ public class WorldEventType : ScriptableObject {
                             lairTiles.AddRange(Game.World.Terrain.Neighbours(p));
                         }
 
-                        lairTiles.RemoveAll(by => Game.World.Terrain[by] == (int)WorldTerrain.Town || (null != Game.World.FindObject(by)));
+                        lairTiles.RemoveAll(by => Game.World.FindObject(by) is Town || (null != Game.World.FindObject(by)));
                     } else {
                         WorldMonsterType monType = (mwe.MonsterType as WorldMonsterType);
 

@@ -104,7 +104,7 @@ public class Trap : InteractiveObject
 		c.Effects.Add(new BattleEffectAttacked { Hit = true });
 
 		// Supposedly some damage types should label monsters dead
-        if (c is Monster && c.Status != StatusCondition.Conscious)
+        if (c is Monster && c.Status != CreatureStatus.Alive)
         {
             // Play the dead animation
             c.Object.GetComponent<MonsterController>().Kill(0.5f);
@@ -218,7 +218,7 @@ public class Trap : InteractiveObject
 
 			// Increase the count of traps disarmed
 			if (disarmer != null)
-				disarmer.Info.AdjustValue("TrapsDisarmed", 1);
+				((Character)disarmer).Info.AdjustValue("TrapsDisarmed", 1);
 			else
 			{
 				foreach (Character chara in party.LivingMembers)
@@ -234,7 +234,7 @@ public class Trap : InteractiveObject
 
 			// Increase the count of traps
 			if (disarmer != null)
-				disarmer.Info.AdjustValue("TrapDisarmFailures", 1);
+				((Character)disarmer).Info.AdjustValue("TrapDisarmFailures", 1);
 			else
 			{
 				foreach (Character chara in party.LivingMembers)

@@ -35,4 +35,17 @@ internal class SteamManager : MonoBehaviour
 
 	private bool m_bInitialized = false;
 	private SteamAPIWarningMessageHook_t m_SteamAPIWarningMessageHook;
+
+	private void Awake()
+	{
+		m_instance = this;
+		m_bInitialized = SteamAPI.Init();
+		m_StatsAndAchievements = GetComponent<SteamStats>() ?? gameObject.AddComponent<SteamStats>();
+	}
+
+	private void Update()
+	{
+		if (m_bInitialized)
+		{ SteamAPI.RunCallbacks(); }
+	}
 }

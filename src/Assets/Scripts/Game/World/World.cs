@@ -50,7 +50,7 @@ public class World
         TerrainValues[(int)TerrainType.Hills] = new TownResources();
         TerrainValues[(int)TerrainType.Forest] = new TownResources();
         TerrainValues[(int)TerrainType.Swamp] = new TownResources();
-        TerrainValues[(int)TerrainType.Desert] = new TownResources();
+        TerrainValues[(int)TerrainType.Sand] = new TownResources();
         TerrainValues[(int)TerrainType.Water] = new TownResources();
         TerrainValues[(int)TerrainType.Grass] = new TownResources();
 
@@ -62,8 +62,8 @@ public class World
         TileCosts[(int)TerrainType.Forest] = 3;
         TileCosts[(int)TerrainType.Swamp] = 3;
         TileCosts[(int)TerrainType.Hills] = 3;
-        TileCosts[(int)TerrainType.Desert] = 3;
-        TileCosts[(int)TerrainType.Border] = byte.MaxValue;
+        TileCosts[(int)TerrainType.Sand] = 3;
+        TileCosts[(int)TerrainType.Void] = byte.MaxValue;
 
         TileCostsWater = new byte[8];
         TileCostsWater[(int)TerrainType.Grass] = 6;
@@ -72,8 +72,8 @@ public class World
         TileCostsWater[(int)TerrainType.Forest] = 6;
         TileCostsWater[(int)TerrainType.Swamp] = 6;
         TileCostsWater[(int)TerrainType.Hills] = 6;
-        TileCostsWater[(int)TerrainType.Desert] = 6;
-        TileCostsWater[(int)TerrainType.Border] = byte.MaxValue;
+        TileCostsWater[(int)TerrainType.Sand] = 6;
+        TileCostsWater[(int)TerrainType.Void] = byte.MaxValue;
 
         TileCostsPegasus = new byte[8];
         TileCostsPegasus[(int)TerrainType.Grass]    = 2;
@@ -82,8 +82,8 @@ public class World
         TileCostsPegasus[(int)TerrainType.Forest]    = 2;
         TileCostsPegasus[(int)TerrainType.Swamp]     = 2;
         TileCostsPegasus[(int)TerrainType.Hills]     = 2;
-        TileCostsPegasus[(int)TerrainType.Desert]    = 2;
-        TileCostsPegasus[(int)TerrainType.Border]    = byte.MaxValue;
+        TileCostsPegasus[(int)TerrainType.Sand]    = 2;
+        TileCostsPegasus[(int)TerrainType.Void]    = byte.MaxValue;
 
     }
     public int Width { get { return Terrain.Width; } }
@@ -264,11 +264,11 @@ public class World
         bindings[(int)TerrainType.Water] = (byte)tileSet.FindIndex("water3__0000");
         bindings[(int)TerrainType.Grass] = (byte)tileSet.FindIndex("grass");
         bindings[(int)TerrainType.Forest] = (byte)tileSet.FindIndex("forest");
-        bindings[(int)TerrainType.Desert] = (byte)tileSet.FindIndex("sand");
+        bindings[(int)TerrainType.Sand] = (byte)tileSet.FindIndex("sand");
         bindings[(int)TerrainType.Swamp] = (byte)tileSet.FindIndex("swamp");
         bindings[(int)TerrainType.Hills] = (byte)tileSet.FindIndex("hills");
         bindings[(int)TerrainType.Mountains] = (byte)tileSet.FindIndex("mountains");
-        bindings[(int)TerrainType.Border] = byte.MaxValue;
+        bindings[(int)TerrainType.Void] = byte.MaxValue;
         return bindings;
     }
 

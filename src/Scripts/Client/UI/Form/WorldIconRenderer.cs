@@ -20,7 +20,7 @@ public class WorldIconRenderer : MonoBehaviour
     void DrawPartyIcon(WorldParty party)
     {
         TextureAtlasEntry pic = party.Icon;
-        if (Game.World.Terrain[party.Position] == (byte)TerrainType.Default)
+        if (Game.World.Terrain[party.Position] == (byte)TerrainType.Water)
             pic = party.BoatIcon;
 
         Vector2 pos = m_renderer.TileCenterToScreen(party.Position);

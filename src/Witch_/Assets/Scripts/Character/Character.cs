@@ -102,7 +102,7 @@ public class Character : Creature
 		}
 	}
 
-    public static Character CreatePlayer(CharacterClass playerClass, int level, List<Skill> skills, PortraitSettings portrait, IEnumerable<CharacterClass> eliteClasses)
+    public static Character CreatePlayer(CharacterClass playerClass, int level, List<Skill> skills = null, PortraitSettings portrait = null, IEnumerable<CharacterClass> eliteClasses = null)
     {
         if (portrait == null)
         {

@@ -84,14 +84,14 @@ public class CharacterSelectTab : BuildingTab
 
         if (GameUI.Button(IsTown ? GameUI.ButtonSpacing : 6, IsTown ? (effectiveArea.y + 12) : (effectiveArea.y + 64),
             m_scrollLeft,
-            left ? GameUI.ButtonOptions.None : GameUI.ButtonOptions.Disabled
+            left ? GameUI.ButtonOptions.Normal : GameUI.ButtonOptions.Disabled
 			))
         {
             m_firstHero -= rowTotal;
         }
 		if (GameUI.Button(IsTown ? (320 - GameUI.ButtonWidth - GameUI.ButtonSpacing) : (320 - GameUI.ButtonWidth - 6), IsTown ? (effectiveArea.y + 12) : (effectiveArea.y + 64),
 			m_scrollRight,
-			right ? GameUI.ButtonOptions.None : GameUI.ButtonOptions.Disabled
+			right ? GameUI.ButtonOptions.Normal : GameUI.ButtonOptions.Disabled
 		))
         {
             m_firstHero += rowTotal;
@@ -106,7 +106,7 @@ public class CharacterSelectTab : BuildingTab
                 int i = col + cols * row + m_firstHero;
                 Character hero = i < m_activeHeroes.Count ? (m_activeHeroes[i] as Character) : null;
 
-                GameUI.ProfileButtonMode mode = hero != null ? GameUI.ProfileButtonMode.Normal : GameUI.ProfileButtonMode.Disabled;
+                GameUI.ProfileButtonMode mode = hero != null ? GameUI.ProfileButtonMode.Normal : GameUI.ProfileButtonMode.None;
                 bool enabled = hero != null && CanSelectCharacter(hero);
 
                 float left0 = col * width;

@@ -17,7 +17,7 @@ public class ReplicateSkill : Skill
 		for (int i = 0; i < MonsterCount; ++i)
 		{
 			var emptySlot = battleManager.Party.FindEmptySlot();
-			if (emptySlot.Position == BattleSlots.Undefined || emptySlot.Row == BattleRow.None)
+			if (emptySlot.Position == BattlePosition.None || emptySlot.Row == BattleRow.None)
 			{
 				// Multiple monsters will overwrite the previously spawned monster
 				continue;

@@ -33,7 +33,7 @@ public class SummonSkill : Skill
 		for (int index = 0; index < this.MonsterCount; ++index)
 		{
 			var emptySlot = battleManager.Party.FindEmptySlot();
-			if (emptySlot.Position == BattleSlots.Undefined || emptySlot.Row == BattleRow.None)
+			if (emptySlot.Position == BattlePosition.None || emptySlot.Row == BattleRow.None)
 			{
 				// Multiple monsters will overwrite a previously spawned monster
 				continue;

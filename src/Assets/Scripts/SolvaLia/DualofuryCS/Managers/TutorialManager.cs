@@ -78,7 +78,7 @@ public class TutorialManager : MonoBehaviour
 
     public void WorldLabel(Point tilePos, Vector2 offset, string text, TextAlignment align, bool blink)
     {
-        Rect box = new Rect(GameUI.ProfileWidth, 0, GameUI.ResolutionWidth - GameUI.ProfileWidth * 2, 180);
+        Rect box = new Rect(GameUI.ProfileWidth, 0, GameUI.ScreenWidth - GameUI.ProfileWidth * 2, 180);
         GameUI.BeginGroup(box);
         Vector2 pos = m_worldUI.TileToScreen(tilePos) + offset - new Vector2(box.x, box.y);
         GameUI.Label(pos.x, pos.y, text, align, blink);
@@ -173,7 +173,7 @@ public class TutorialManager : MonoBehaviour
 					bool needsMove = (party.MovementPoints < party.MaxMovementPoints);
 					if (needsMove && cannotMove)
 					{
-		                GameUI.Label(GameUI.ResolutionWidth - 40, 160, "Next Turn", TextAlignment.Right, true);
+		                GameUI.Label(GameUI.ScreenWidth - 40, 160, "Next Turn", TextAlignment.Right, true);
 					}
                 }
             }
@@ -205,7 +205,7 @@ public class TutorialManager : MonoBehaviour
                     Town town = m_townUI.Town;
                     Vector3 blockPos = town.TownType.LotPositions[1];
 
-                    float x = GameUI.ResolutionWidth - (160 + (blockPos.x / 10));
+                    float x = GameUI.ScreenWidth - (160 + (blockPos.x / 10));
                     float y = 120 + (blockPos.z / 10);
                     GameUI.Label(x, y, "Build Here", TextAlignment.Center, true);
                 }
@@ -227,7 +227,7 @@ public class TutorialManager : MonoBehaviour
                     Town town = m_townUI.Town;
                     Vector3 blockPos = town.TownType.LotPositions[0];
                     
-                    float x = GameUI.ResolutionWidth - (160 + (blockPos.x / 10));
+                    float x = GameUI.ScreenWidth - (160 + (blockPos.x / 10));
                     float y = 120 + (blockPos.z / 10) - 80;
                     GameUI.Label(x, y, "Click to Enter Your Hall", TextAlignment.Center, true);
                 }
@@ -289,14 +289,14 @@ public class TutorialManager : MonoBehaviour
                 bool any = false;
                 foreach (Creature creature in party.Party.ActiveMembers)
                 {
-                    if (creature.Status != Creature.Condition.Alive)
+                    if (creature.Status != CreatureStatus.Alive)
                     {
                         any = true;
 
                         int pos = party.Party.Members.IndexOf(creature);
                         int row = pos / 2;
                         int col = pos % 2;
-                        float x = col == 0 ? GameUI.BattleProfileWidth : GameUI.ResolutionWidth - GameUI.BattleProfileWidth;
+                        float x = col == 0 ? GameUI.BattleProfileWidth : GameUI.ScreenWidth - GameUI.BattleProfileWidth;
                         float y = row * GameUI.BattleProfileHeight + GameUI.BattleProfileHeight * 0.25f;
                         TextAlignment align = col == 0 ? TextAlignment.Left : TextAlignment.Right;
                         GameUI.Label(x, y, "Use Life Potion", align, true);
@@ -306,7 +306,7 @@ public class TutorialManager : MonoBehaviour
                 // Show a generic message in battle, because of focus on action bar
                 if (any && m_turnManager.Mode == TurnManager.TurnModes.Battle)
                 {
-                    GameUI.Label(GameUI.ResolutionWidth * 0.5f + 22, GameUI.ResolutionHeight - 56, "Use Life Potion", TextAlignment.Center, true);    
+                    GameUI.Label(GameUI.ScreenWidth * 0.5f + 22, GameUI.ScreenHeight - 56, "Use Life Potion", TextAlignment.Center, true);    
                 }
             }
 
@@ -321,7 +321,7 @@ public class TutorialManager : MonoBehaviour
                         int pos = party.Party.Members.IndexOf(creature);
                         int row = pos / 2;
                         int col = pos % 2;
-                        float x = col == 0 ? GameUI.BattleProfileWidth : GameUI.ResolutionWidth - GameUI.BattleProfileWidth;
+                        float x = col == 0 ? GameUI.BattleProfileWidth : GameUI.ScreenWidth - GameUI.BattleProfileWidth;
                         float y = row * GameUI.BattleProfileHeight + + GameUI.BattleProfileHeight * 0.25f;
                         TextAlignment align = col == 0 ? TextAlignment.Left : TextAlignment.Right;
                         GameUI.Label(x, y, "Use Healing Potion or Heal", align, true);
@@ -335,11 +335,11 @@ public class TutorialManager : MonoBehaviour
                 // Introduction to Attacking Rows
                 if (m_battleManager.Monsters.Count > 2 && !CheckState("BattleMultiRow"))
                 {
-                    GameUI.Label(GameUI.ResolutionWidth * 0.5f, 166, "Defeat Front Row to Attack Rear", TextAlignment.Center, false);    
+                    GameUI.Label(GameUI.ScreenWidth * 0.5f, 166, "Defeat Front Row to Attack Rear", TextAlignment.Center, false);    
 
                     IEnumerable<Creature> any =
                         from c in m_battleManager.Monsters
-                            where c.Status == Creature.Condition.Alive && c.BattleRow == BattleRow.Rear
+                            where c.Status == CreatureStatus.Alive && c.BattleRow == BattleRow.Rear
                         select c;
 
                     if (any.Count() == 0)
@@ -360,7 +360,7 @@ public class TutorialManager : MonoBehaviour
                         message = "Targeting monster on left side";
                     }
 
-                    GameUI.Label(GameUI.ResolutionWidth * 0.5f, 152, message, TextAlignment.Center, true);
+                    GameUI.Label(GameUI.ScreenWidth * 0.5f, 152, message, TextAlignment.Center, true);
 
                     // If we have done all actions, we are done
                     if (CheckState("BattlePlayerActedLeft") &&
@@ -374,7 +374,7 @@ public class TutorialManager : MonoBehaviour
                 if (!CheckState("BattlePlayerActed") &&
                     m_battleManager.Phase == BattleManager.BattlePhases.WaitForUserAction)
                 {
-                    GameUI.Label(GameUI.ResolutionWidth * 0.3f, GameUI.ResolutionHeight - 56, "Attack!", TextAlignment.Center, true);    
+                    GameUI.Label(GameUI.ScreenWidth * 0.3f, GameUI.ScreenHeight - 56, "Attack!", TextAlignment.Center, true);    
                 }
             }
         }

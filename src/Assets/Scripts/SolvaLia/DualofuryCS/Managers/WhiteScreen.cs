@@ -37,6 +37,6 @@ public class WhiteScreen : MonoBehaviour {
 
         float t = Mathf.Clamp01((m_time - FadeStart) / (FadeEnd - FadeStart));
         GUI.color = Color.Lerp(StartColor, EndColor, t);
-        GUI.DrawTexture(new Rect(0, 0, GameUI.ResolutionWidth, GameUI.ResolutionHeight), GameUI.White);
+        GUI.DrawTexture(new Rect(0, 0, GameUI.ScreenWidth, GameUI.ScreenHeight), GameUI.White);
     }
 }

@@ -310,7 +310,7 @@ public class MonsterWorldObject : WorldObject
 
         m_dungeonState = null;
 
-        if ( m_mode == WorldMonsterMode.Build )
+        if ( m_mode == WorldMonsterMode.Wander )
         {
             Icon = 0;
 
@@ -349,7 +349,7 @@ public class MonsterWorldObject : WorldObject
 
         if ( !wt )
         {
-            neighbors.RemoveAll( np => Game.World.Terrain[np] == WorldTerrainType.DeepWater );
+            neighbors.RemoveAll( np => Game.World.Terrain[np] == ( byte )TerrainType.Water );
         }
 
         if ( ( from n in neighbors

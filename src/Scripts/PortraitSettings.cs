@@ -1,0 +1,7 @@
+/// <summary>
+/// A character's portrait: the face parts it is composed of.
+/// </summary>
+public class PortraitSettings
+{
+    public FaceBlender.FaceParts Parts;
+}
