@@ -103,7 +103,7 @@ namespace UnityEngine
 		{
 			foreach (var c in go.GetComponentsInChildren<Behaviour>(true).ToArray())
 			{
-				if (!c.gameObject.activeInHierarchy && nowActive) continue;
+				if (!c || (!c.gameObject.activeInHierarchy && nowActive)) continue;
 				if (nowActive && !c.m_awoken) { if (!go.m_isAsset) Awaken(c); }
 				else if (c.enabled && c.m_awoken) Invoke(c, nowActive ? "OnEnable" : "OnDisable");
 				if (!nowActive && c is MonoBehaviour mb) mb.StopAllCoroutines();

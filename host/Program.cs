@@ -1,0 +1,92 @@
+// The start: plays the Unity player's part. Builds the first scene, then runs frames and feeds input from commands.
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+
+public static class Program
+{
+	public static int Main(string[] args)
+	{
+		TextReader input = args.Length > 0 ? new StreamReader(args[0]) : Console.In;
+		Player.Start(Path.Combine(Directory.GetCurrentDirectory(), "data"));
+		string line;
+		while (!Application.QuitRequested && (line = input.ReadLine()) != null)
+		{
+			line = line.Trim();
+			if (line.Length == 0 || line.StartsWith("#")) continue;
+			if (line == "quit") break;
+			string error = Player.Command(line, Console.Out);
+			if (error != null) Console.WriteLine(error);
+		}
+		return 0;
+	}
+}
+
+/// The Unity player's part: the data folder and screen size, one builder per scene, and the command loop.
+public static class Player
+{
+	public static void Start(string dataFolder)
+	{
+		Application.persistentDataPath = dataFolder;
+		Screen.SetResolution(1280, 960, false);
+		Scenes.Register();
+		PlayerLoop.LoadScene("MainMenu");
+		PlayerLoop.RunFrame();
+	}
+
+	/// Runs one command; returns an error message, or null.
+	public static string Command(string line, TextWriter output)
+	{
+		string[] words = line.Split(new[] { ' ' }, 2);
+		string rest = words.Length > 1 ? words[1].Trim() : "";
+		switch (words[0])
+		{
+		case "frames":
+			int n = int.Parse(rest, CultureInfo.InvariantCulture);
+			for (int i = 0; i < n && !Application.QuitRequested; i++) PlayerLoop.RunFrame();
+			return null;
+		case "click":
+			string[] xy = rest.Split(' ');
+			if (xy.Length == 2 && float.TryParse(xy[0], NumberStyles.Float, CultureInfo.InvariantCulture, out float x) && float.TryParse(xy[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float y))
+				return Click(x, y);
+			var target = GUIFrame.LastFrame.LastOrDefault(e => e.Text == rest);
+			if (target == null) return "Nothing drawn with the text '" + rest + "'";
+			return Click(target.Rect.center.x, target.Rect.center.y);
+		case "key":
+			GUIFrame.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), rest, true));
+			PlayerLoop.RunFrame();
+			return null;
+		case "type":
+			GUIFrame.Type(rest);
+			PlayerLoop.RunFrame();
+			return null;
+		case "screen":
+			Screenshot(output);
+			return null;
+		default:
+			return "Unknown command: " + words[0];
+		}
+	}
+
+	static string Click(float x, float y)
+	{
+		GUIFrame.SetMouse(x, y);
+		PlayerLoop.RunFrame();
+		GUIFrame.Click(x, y);
+		PlayerLoop.RunFrame();
+		return null;
+	}
+
+	/// What the last frame drew, then the visible objects: active, with an enabled Renderer, in front of the main camera.
+	public static void Screenshot(TextWriter output)
+	{
+		foreach (var e in GUIFrame.LastFrame)
+			output.WriteLine("{0} ({1:0},{2:0},{3:0},{4:0}) {5}", e.Kind, e.Rect.x, e.Rect.y, e.Rect.width, e.Rect.height, e.Text);
+		Camera cam = Camera.main;
+		foreach (var r in UnityEngine.Object.FindObjectsOfType<Renderer>())
+			if (r.enabled && (cam == null || Vector3.Dot(r.transform.position - cam.transform.position, cam.transform.forward) > 0))
+				output.WriteLine("Sprite {0}", r.gameObject.name);
+	}
+}

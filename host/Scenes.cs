@@ -1,0 +1,146 @@
+// The game's scenes as the Unity editor laid them out: one builder a scene, creating the objects the code looks up and setting their editor fields.
+using System;
+using System.Linq;
+using UnityEngine;
+
+public static class Scenes
+{
+	public static void Register()
+	{
+		PlayerLoop.RegisterScene("MainMenu", MainMenu);
+		PlayerLoop.RegisterScene("Intro", () => Animation("Intro/Intro"));
+		PlayerLoop.RegisterScene("Credits", () => Animation("Intro/Credits"));
+		PlayerLoop.RegisterScene("Extro", () => Animation("Intro/Extro"));
+		PlayerLoop.RegisterScene("Game", Game);
+	}
+
+	/// Creates an object that stays inactive while its components get their editor fields, so that Awake sees them.
+	static GameObject Make(string name, string tag)
+	{
+		var go = new GameObject(name);
+		go.SetActive(false);
+		if (tag != null) go.tag = tag;
+		return go;
+	}
+
+	static T Add<T>(GameObject go, Action<T> fields = null) where T : Component
+	{
+		T c = go.AddComponent<T>();
+		if (fields != null) fields(c);
+		return c;
+	}
+
+	static T Load<T>(string path) where T : UnityEngine.Object
+	{
+		var asset = Resources.Load(path, typeof(T)) as T;
+		if (asset == null) throw new InvalidOperationException("Missing asset " + path + " (" + typeof(T).Name + ")");
+		return asset;
+	}
+
+	/// The managers of the first scene that stay across scenes (each destroys or ignores a second copy of itself).
+	static void Persistent()
+	{
+		var flow = Make("FlowController", null);
+		Add<GoogleAnalytics>(flow, g => g.m_appVersion = "1.0");
+		Add<FlowController>(flow, f =>
+		{
+			f.WorldTextures = Load<AnimatedTextureAtlas>("Atlases/World");
+			f.MainMenuCamera = Load<Camera>("Cameras/MainMenu");
+			f.WorldCamera = Load<Camera>("Cameras/World");
+			f.TownCamera = Load<Camera>("Cameras/Town");
+			f.AdventureCamera = Load<Camera>("Cameras/Adventure");
+		});
+		Add<SteamStats>(flow);
+		Add<SteamManager>(flow);
+		Add<WorldDB>(flow);
+		flow.SetActive(true);
+
+		var classes = Make("ClassManager", null);
+		Add<ClassManager>(classes, c =>
+		{
+			c.Classes = Resources.LoadAll<CharacterClass>("Classes/Heroes").ToList();
+			c.Monsters = Resources.LoadAll<MonsterClass>("Classes/Monsters").ToList();
+			c.BaseClasses = c.Classes.Where(k => k.Restrictions.AllowedClasses.Count == 0).ToList();
+			c.RecruitableClasses = c.BaseClasses.ToList();
+			c.BaseHumanClasses = c.BaseClasses.ToList();
+			c.BlankClass = Load<CharacterClass>("Classes/Blank");
+		});
+		classes.SetActive(true);
+
+		var portraits = Make("PortraitManager", null);
+		Add<PortraitManager>(portraits, p =>
+		{
+			p.PortraitTexture = Load<TextureAtlas>("Atlases/Portraits");
+			p.PartsList = Load<TextAsset>("Portraits/Parts");
+		});
+		portraits.SetActive(true);
+
+		var ui = Make("UIManager", null);
+		Add<UIManager>(ui, u =>
+		{
+			u.GameMenu = Load<UIDialog>("UI/GameMenuUI");
+			u.QuestMenu = Load<UIDialog>("UI/QuestManagerUI");
+			u.HelpMenu = Load<UIDialog>("UI/HelpMenuUI");
+		});
+		ui.SetActive(true);
+	}
+
+	/// What every scene holds: its GameUI, message log, tool tips and tutorial.
+	static void Common()
+	{
+		UnityEngine.Object.Instantiate(Load<GameObject>("UI/GameUI")).name = "GameUI";
+
+		var log = Make("MessageLog", null);
+		Add<MessageLog>(log);
+		Add<ToolTipUI>(log);
+		Add<TutorialManager>(log);
+		log.SetActive(true);
+	}
+
+	static void MainMenu()
+	{
+		Persistent();
+		Common();
+		var menu = Make("Main Menu", null);
+		Add<MainMenu>(menu, m =>
+		{
+			m.WizardSelectDialog = Load<UIDialog>("UI/WizardSelectUI");
+			m.SaveSlotDialog = Load<UIDialog>("UI/ChooseLoadSaveSlotUI");
+			m.GameCreationDialog = Load<UIDialog>("UI/GameCreationUI");
+			m.NewGameRect = new Rect(110, 100, 100, 20);
+			m.ContinueGameRect = new Rect(110, 125, 100, 20);
+			m.LoadGameRect = new Rect(110, 150, 100, 20);
+			m.CreditsRect = new Rect(110, 175, 100, 20);
+		});
+		foreach (string sprite in new[] { "mainmenu_new", "mainmenu_new_selected", "continue", "continue_selected", "loadgame", "loadgame_selected", "credits", "credits_selected" })
+		{
+			var child = new GameObject(sprite);
+			child.AddComponent<MeshRenderer>();
+			child.transform.SetParent(menu.transform, false);
+		}
+		menu.SetActive(true);
+	}
+
+	/// The intro, credits and extro scenes: an IntroAnimationPlayer reading its script.
+	static void Animation(string script)
+	{
+		Common();
+		var player = Make("Intro", null);
+		Add<IntroAnimationPlayer>(player, p =>
+		{
+			p.Script = Load<TextAsset>(script);
+			p.Commands = Resources.LoadAll<IntroEvent>("Intro/Events").Select(e => new IntroCommand { Command = e.name, Event = e }).ToList();
+			p.Parts = Resources.LoadAll<GameObject>("Intro/Parts").Select(g => g.transform).ToList();
+			p.TextRect = new Rect(20, 180, 280, 50);
+		});
+		player.SetActive(true);
+	}
+
+	static void Game()
+	{
+		Common();
+		var controller = Make("GameController", null);
+		Add<GameController>(controller);
+		controller.SetActive(true);
+	}
+}
