@@ -136,9 +136,68 @@ public static class Scenes
 		player.SetActive(true);
 	}
 
+	/// The game: the world map, the towns and the dungeons, each tagged for the mode that enables it; GameController starts the game.
 	static void Game()
 	{
 		Common();
+		var worldRenderer = Make("World Renderer", "World");
+		Add<HexTileRenderer>(worldRenderer, r =>
+		{
+			r.TileSet = Load<AnimatedTextureAtlas>("Atlases/World");
+			r.TileStateColors = new Color32[] { new Color32(0, 0, 0, 255), new Color32(128, 128, 128, 255), new Color32(255, 255, 255, 255) };
+		});
+		worldRenderer.SetActive(true);
+
+		var worldUI = Make("WorldUI", "World");
+		Add<WorldUI>(worldUI, w =>
+		{
+			w.GuildUI = Load<Transform>("UI/GuildUI");
+			w.WorldObjectUI = Load<UIDialog>("UI/WorldObjectUI");
+			w.VictoryDialog = w.DefeatDialog = w.GeneralDialog = Load<UIDialog>("UI/AdventureDialogUI");
+			w.RecruitDialog = Load<UIDialog>("UI/PlayerRecruitUI");
+			w.PartyInventoryUI = Load<Transform>("UI/WorldPartyInventoryUI");
+			w.WorldMapDialog = Load<UIDialog>("UI/WorldMapUI");
+			w.WizardSelectDialog = Load<UIDialog>("UI/WizardSelectUI");
+			w.TownProfileArea = new Rect(0, 0, 320, 40);
+			w.ControlPanelArea = new Rect(0, 200, 320, 40);
+			w.WorldTileArea = new Rect(0, 40, 320, 160);
+		});
+		worldUI.SetActive(true);
+
+		var townUI = Make("TownUI", "Town");
+		Add<TownUI>(townUI, t =>
+		{
+			t.LotLocation = Enumerable.Range(0, 12).Select(i => new TownLot { Position = new Vector3(i % 4 * 2, 0, i / 4 * 2) }).ToArray();
+			t.FastTravelDialog = Load<UIDialog>("UI/FastTravelUI");
+		});
+		Add<TownRenderer>(townUI);
+		townUI.SetActive(true);
+
+		var dungeon = Make("Dungeon", "Adventure");
+		Add<BlockGridManager>(dungeon);
+		Add<Dungeon>(dungeon, d =>
+		{
+			d.PlayerSpawner = Load<Transform>("Dungeons/Prefabs/Player");
+			d.MonsterParty = Load<Transform>("Dungeons/Prefabs/MonsterParty");
+			d.BossMonsterParty = Load<Transform>("Dungeons/Prefabs/BossMonsterParty");
+			d.TreasureSmall = Load<Transform>("Dungeons/Prefabs/TreasureSmall");
+			d.TreasureMedium = Load<Transform>("Dungeons/Prefabs/TreasureMedium");
+			d.TreasureLarge = Load<Transform>("Dungeons/Prefabs/TreasureLarge");
+			d.TombstoneTemplate = Load<Transform>("Dungeons/Prefabs/Tombstone");
+			d.TeleporterTemplate = Load<Transform>("Dungeons/Prefabs/Teleporter");
+		});
+		dungeon.SetActive(true);
+
+		var adventure = Make("AdventureManager", "Adventure");
+		Add<TurnManager>(adventure, t =>
+		{
+			t.Dialog = Load<UIDialog>("UI/AdventureDialogUI");
+			t.LevelUpDialog = Load<LevelUpDialogUI>("UI/LevelUpDialogUI");
+		});
+		Add<BattleManager>(adventure);
+		Add<MissionManager>(adventure);
+		adventure.SetActive(true);
+
 		var controller = Make("GameController", null);
 		Add<GameController>(controller);
 		controller.SetActive(true);

@@ -17,10 +17,10 @@ public static class NameGenerator
 			new[] { "ric", "don", "mund", "bert", "win", "gar", "ius", "an", "ald" },
 			new[] { "a", "ia", "wen", "eth", "lyn", "ra", "elle", "is", "ine" } } },
 		{ "Lizard", new[] {
-			new[] { "Ss", "Ka", "Zith", "Sha", "Ix", "Tzo", "Vress", "Hiss", "Skar" },
-			new[] { "a", "i", "ss", "ith", "ka", "zz" },
-			new[] { "ak", "ix", "ss", "thar", "rak", "zul" },
-			new[] { "issa", "sha", "ith", "esh", "ssi", "ra" } } },
+			new[] { "Ssa", "Ka", "Zith", "Sha", "Ix", "Tzo", "Vres", "Hiss", "Skar" },
+			new[] { "a", "i", "ith", "ka", "ze" },
+			new[] { "ak", "ix", "sk", "thar", "rak", "zul" },
+			new[] { "issa", "sha", "ith", "esh", "ra" } } },
 		{ "Golem", new[] {
 			new[] { "Gran", "Bas", "Kor", "Mag", "Ob", "Quar", "Slat", "Brum", "Fer" },
 			new[] { "o", "a", "ul", "i", "ro" },
