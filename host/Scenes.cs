@@ -58,12 +58,13 @@ public static class Scenes
 		var classes = Make("ClassManager", null);
 		Add<ClassManager>(classes, c =>
 		{
-			c.Classes = Resources.LoadAll<CharacterClass>("Classes/Heroes").ToList();
-			c.Monsters = Resources.LoadAll<MonsterClass>("Classes/Monsters").ToList();
-			c.BaseClasses = c.Classes.Where(k => k.Restrictions.AllowedClasses.Count == 0).ToList();
-			c.RecruitableClasses = c.BaseClasses.ToList();
-			c.BaseHumanClasses = c.BaseClasses.ToList();
+			var heroes = Resources.LoadAll<CharacterClass>("Classes/Heroes");
 			c.BlankClass = Load<CharacterClass>("Classes/Blank");
+			c.Classes = heroes.Prepend(c.BlankClass).ToList();
+			c.Monsters = Resources.LoadAll<MonsterClass>("Classes/Monsters").ToList();
+			c.BaseClasses = heroes.Where(k => k.Restrictions.AllowedClasses.Count == 0).ToList();
+			c.RecruitableClasses = heroes.ToList();
+			c.BaseHumanClasses = c.BaseClasses.ToList();
 		});
 		classes.SetActive(true);
 
@@ -71,7 +72,7 @@ public static class Scenes
 		Add<PortraitManager>(portraits, p =>
 		{
 			p.PortraitTexture = Load<TextureAtlas>("Atlases/Portraits");
-			p.PartsList = Load<TextAsset>("Portraits/Parts");
+			p.PartsList = Load<TextAsset>("Atlases/PortraitParts");
 		});
 		portraits.SetActive(true);
 
@@ -194,7 +195,12 @@ public static class Scenes
 			t.Dialog = Load<UIDialog>("UI/AdventureDialogUI");
 			t.LevelUpDialog = Load<LevelUpDialogUI>("UI/LevelUpDialogUI");
 		});
-		Add<BattleManager>(adventure);
+		Add<BattleManager>(adventure, b =>
+		{
+			b.DefaultWeapon = Load<Weapon>("Items/Weapons/Short Sword");
+			b.StunStatusSkill = Load<Skill>("Skills/Status/Stunned");
+			b.BezerkSkill = Load<Skill>("Skills/Status/Berserk");
+		});
 		Add<MissionManager>(adventure);
 		adventure.SetActive(true);
 

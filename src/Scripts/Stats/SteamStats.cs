@@ -485,6 +485,9 @@ class SteamStats : MonoBehaviour
 
     private static void IncrementStat( Stat_t stat )
     {
+        stat.Value++;
+        SteamManager.StatsAndAchievements.m_bStoreStats = true;
+        SteamManager.StatsAndAchievements.CheckAchievements( stat.ID );
     }
 
     public static void IncrementStat( Stat stat )
@@ -497,9 +500,14 @@ class SteamStats : MonoBehaviour
 
     public static void IncrementStat( string statName )
     {
+        IncrementStat( (Stat) Enum.Parse( typeof( Stat ), statName ) );
     }
 
 	public static void UnlockAchievement( Achievement ach )
 	{
+		if( null != SteamManager.StatsAndAchievements )
+		{
+			SteamManager.StatsAndAchievements.UnlockAchievement( SteamManager.StatsAndAchievements.m_Achievements[ (int) ach ] );
+		}
 	}
 }

@@ -17,7 +17,7 @@ namespace UnityEngine
 			{
 				if (s_types.TryGetValue(name, out Type t)) return t;
 				t = AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic)
-					.Select(a => a.GetType(name, false)).FirstOrDefault(x => x != null);
+					.Select(a => a.GetType(name, false) ?? a.GetType("UnityEngine." + name, false)).FirstOrDefault(x => x != null);
 				if (t == null) throw new TypeLoadException("No type named " + name);
 				return s_types[name] = t;
 			}
