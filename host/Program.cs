@@ -30,7 +30,7 @@ public static class Player
 	public static void Start(string dataFolder)
 	{
 		Application.persistentDataPath = dataFolder;
-		Screen.SetResolution(1280, 960, false);
+		Screen.SetResolution(320, 240, false);
 		Scenes.Register();
 		PlayerLoop.LoadScene("MainMenu");
 		PlayerLoop.RunFrame();

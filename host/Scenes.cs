@@ -44,7 +44,7 @@ public static class Scenes
 		Add<GoogleAnalytics>(flow, g => g.m_appVersion = "1.0");
 		Add<FlowController>(flow, f =>
 		{
-			f.WorldTextures = Load<AnimatedTextureAtlas>("Atlases/World");
+			f.WorldTextures = Load<AnimatedTextureAtlas>("Atlases/WorldTiles");
 			f.MainMenuCamera = Load<Camera>("Cameras/MainMenu");
 			f.WorldCamera = Load<Camera>("Cameras/World");
 			f.TownCamera = Load<Camera>("Cameras/Town");
@@ -144,7 +144,7 @@ public static class Scenes
 		var worldRenderer = Make("World Renderer", "World");
 		Add<HexTileRenderer>(worldRenderer, r =>
 		{
-			r.TileSet = Load<AnimatedTextureAtlas>("Atlases/World");
+			r.TileSet = Load<AnimatedTextureAtlas>("Atlases/WorldTiles");
 			r.TileStateColors = new Color32[] { new Color32(0, 0, 0, 255), new Color32(128, 128, 128, 255), new Color32(255, 255, 255, 255) };
 		});
 		worldRenderer.SetActive(true);
