@@ -52,8 +52,11 @@ public static class Player
 			if (xy.Length == 2 && float.TryParse(xy[0], NumberStyles.Float, CultureInfo.InvariantCulture, out float x) && float.TryParse(xy[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float y))
 				return Click(x, y);
 			var target = GUIFrame.LastFrame.LastOrDefault(e => e.Text == rest);
-			if (target == null) return "Nothing drawn with the text '" + rest + "'";
-			return Click(target.Rect.center.x, target.Rect.center.y);
+			if (target != null) return Click(target.Rect.center.x, target.Rect.center.y);
+			var sprite = Visible().FirstOrDefault(r => r.gameObject.name == rest);
+			if (sprite == null) return "Nothing drawn with the text '" + rest + "'";
+			ClickObject(sprite.transform);
+			return null;
 		case "key":
 			GUIFrame.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), rest, true));
 			PlayerLoop.RunFrame();
@@ -79,14 +82,27 @@ public static class Player
 		return null;
 	}
 
+	/// A click on an object of the 3D scene: its collider's object gets Unity's mouse messages, then a frame runs.
+	static void ClickObject(Transform t)
+	{
+		while (t.GetComponent<Collider>() == null && t.parent != null) t = t.parent;
+		foreach (string message in new[] { "OnMouseDown", "OnMouseUp", "OnMouseUpAsButton" })
+			t.gameObject.SendMessage(message, SendMessageOptions.DontRequireReceiver);
+		PlayerLoop.RunFrame();
+	}
+
+	static Renderer[] Visible()
+	{
+		Camera cam = Camera.main;
+		return UnityEngine.Object.FindObjectsOfType<Renderer>().Where(r => r.enabled && (cam == null || Vector3.Dot(r.transform.position - cam.transform.position, cam.transform.forward) > 0)).ToArray();
+	}
+
 	/// What the last frame drew, then the visible objects: active, with an enabled Renderer, in front of the main camera.
 	public static void Screenshot(TextWriter output)
 	{
-		foreach (var e in GUIFrame.LastFrame)
+		foreach (var e in GUIFrame.LastFrame.Where(e => e.Rect.xMax > 0 && e.Rect.yMax > 0 && e.Rect.x < Screen.width && e.Rect.y < Screen.height))
 			output.WriteLine("{0} ({1:0},{2:0},{3:0},{4:0}) {5}", e.Kind, e.Rect.x, e.Rect.y, e.Rect.width, e.Rect.height, e.Text);
-		Camera cam = Camera.main;
-		foreach (var r in UnityEngine.Object.FindObjectsOfType<Renderer>())
-			if (r.enabled && (cam == null || Vector3.Dot(r.transform.position - cam.transform.position, cam.transform.forward) > 0))
-				output.WriteLine("Sprite {0}", r.gameObject.name);
+		foreach (var r in Visible())
+			output.WriteLine("Sprite {0}", r.gameObject.name);
 	}
 }

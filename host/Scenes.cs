@@ -50,8 +50,8 @@ public static class Scenes
 			f.TownCamera = Load<Camera>("Cameras/Town");
 			f.AdventureCamera = Load<Camera>("Cameras/Adventure");
 		});
-		Add<SteamStats>(flow);
 		Add<SteamManager>(flow);
+		Add<SteamStats>(flow);
 		Add<WorldDB>(flow);
 		flow.SetActive(true);
 
@@ -159,6 +159,7 @@ public static class Scenes
 			w.PartyInventoryUI = Load<Transform>("UI/WorldPartyInventoryUI");
 			w.WorldMapDialog = Load<UIDialog>("UI/WorldMapUI");
 			w.WizardSelectDialog = Load<UIDialog>("UI/WizardSelectUI");
+			w.Music = new[] { Load<AudioClip>("Audio/World") };
 			w.TownProfileArea = new Rect(0, 0, 320, 40);
 			w.ControlPanelArea = new Rect(0, 200, 320, 40);
 			w.WorldTileArea = new Rect(0, 40, 320, 160);
@@ -178,28 +179,28 @@ public static class Scenes
 		Add<BlockGridManager>(dungeon);
 		Add<Dungeon>(dungeon, d =>
 		{
-			d.PlayerSpawner = Load<Transform>("Dungeons/Prefabs/Player");
-			d.MonsterParty = Load<Transform>("Dungeons/Prefabs/MonsterParty");
-			d.BossMonsterParty = Load<Transform>("Dungeons/Prefabs/BossMonsterParty");
-			d.TreasureSmall = Load<Transform>("Dungeons/Prefabs/TreasureSmall");
-			d.TreasureMedium = Load<Transform>("Dungeons/Prefabs/TreasureMedium");
-			d.TreasureLarge = Load<Transform>("Dungeons/Prefabs/TreasureLarge");
+			d.PlayerSpawner = Load<Transform>("Monsters/Prefabs/Player");
+			d.MonsterParty = Load<Transform>("Monsters/Prefabs/Monster Party");
+			d.BossMonsterParty = Load<Transform>("Monsters/Prefabs/Boss Party");
+			d.TreasureSmall = Load<Transform>("Dungeons/Prefabs/TreasureChestSm");
+			d.TreasureMedium = Load<Transform>("Dungeons/Prefabs/TreasureChestMd");
+			d.TreasureLarge = Load<Transform>("Dungeons/Prefabs/TreasureChestLg");
 			d.TombstoneTemplate = Load<Transform>("Dungeons/Prefabs/Tombstone");
 			d.TeleporterTemplate = Load<Transform>("Dungeons/Prefabs/Teleporter");
 		});
 		dungeon.SetActive(true);
 
 		var adventure = Make("AdventureManager", "Adventure");
-		Add<TurnManager>(adventure, t =>
-		{
-			t.Dialog = Load<UIDialog>("UI/AdventureDialogUI");
-			t.LevelUpDialog = Load<LevelUpDialogUI>("UI/LevelUpDialogUI");
-		});
 		Add<BattleManager>(adventure, b =>
 		{
 			b.DefaultWeapon = Load<Weapon>("Items/Weapons/Short Sword");
 			b.StunStatusSkill = Load<Skill>("Skills/Status/Stunned");
 			b.BezerkSkill = Load<Skill>("Skills/Status/Berserk");
+		});
+		Add<TurnManager>(adventure, t =>
+		{
+			t.Dialog = Load<UIDialog>("UI/AdventureDialogUI");
+			t.LevelUpDialog = Load<LevelUpDialogUI>("UI/LevelUpDialogUI");
 		});
 		Add<MissionManager>(adventure);
 		adventure.SetActive(true);

@@ -17,11 +17,12 @@ public class ItemList : IXmlSerializable {
         reader.MoveToContent();
         reader.ReadStartElement();
 
-        if (!reader.IsEmptyElement) {
+        {
             List<string> itemStrings = reader.Read<List<string>>();
 
             Items = itemStrings.ConvertAll<Item>(item => ItemGenerator.DeserializeItem(item));
         }
+        reader.ReadEndElement();
     }
 
     public void WriteXml(XmlWriter writer) {

@@ -32,10 +32,11 @@ namespace UnityEngine
 						yield return f;
 		}
 
-		internal static Object Clone(Object original, Transform parent)
+		/// Clones an object; place, when given, sets the clone's transform before it wakes.
+		internal static Object Clone(Object original, Transform parent, Action<Transform> place = null)
 		{
-			if (original is GameObject go) return CloneGameObject(go, parent);
-			if (original is Component c) return CloneGameObject(c.gameObject, parent).GetComponent(c.GetType());
+			if (original is GameObject go) return CloneGameObject(go, parent, place);
+			if (original is Component c) return CloneGameObject(c.gameObject, parent, place).GetComponent(c.GetType());
 			var map = new Dictionary<object, object>();
 			var copy = (Object)Activator.CreateInstance(original.GetType(), true);
 			map[original] = copy;
@@ -45,7 +46,7 @@ namespace UnityEngine
 			return copy;
 		}
 
-		static GameObject CloneGameObject(GameObject original, Transform parent)
+		static GameObject CloneGameObject(GameObject original, Transform parent, Action<Transform> place)
 		{
 			var map = new Dictionary<object, object>();
 			var copy = CreateShell(original, map);
@@ -53,6 +54,7 @@ namespace UnityEngine
 			foreach (var pair in map.ToArray())
 				if (pair.Key is Component src) CopyFields(src, pair.Value, map);
 			if (parent != null) copy.transform.SetParent(parent, false);
+			if (place != null) place(copy.transform);
 			var all = map.Values.OfType<GameObject>().ToList();
 			foreach (var g in all) { g.m_isAsset = false; PlayerLoop.s_objects.Add(g); }
 			foreach (var g in all)

@@ -140,7 +140,7 @@ namespace UnityEngine
 				if (r is System.Collections.IEnumerator e && m.Name != "Start" && target is MonoBehaviour mb) mb.StartCoroutine(e);
 				return r;
 			}
-			catch (TargetInvocationException e) { throw e.InnerException; }
+			catch (TargetInvocationException e) { System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw(); throw; }
 		}
 
 		internal static void Schedule(float time, Action action, MonoBehaviour owner = null, string method = null) { s_scheduled.Add((time, action, owner, method)); }

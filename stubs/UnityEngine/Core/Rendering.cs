@@ -63,7 +63,7 @@ namespace UnityEngine
 
 	public class Renderer : Component
 	{
-		Material[] m_materials = { new Material() };
+		[SerializeField] Material[] m_materials = { new Material() };
 		public bool enabled { get; set; } = true;
 		public Material material { get { return m_materials.Length > 0 ? m_materials[0] : null; } set { m_materials = new[] { value }; } }
 		public Material sharedMaterial { get { return material; } set { material = value; } }
