@@ -154,9 +154,10 @@ public static class Scenes
 		{
 			w.GuildUI = Load<Transform>("UI/GuildUI");
 			w.WorldObjectUI = Load<UIDialog>("UI/WorldObjectUI");
-			w.VictoryDialog = w.DefeatDialog = w.GeneralDialog = Load<UIDialog>("UI/AdventureDialogUI");
+			w.VictoryDialog = Load<UIDialog>("UI/DungeonResultsUI");
+			w.DefeatDialog = w.GeneralDialog = Load<UIDialog>("UI/AdventureDialogUI");
 			w.RecruitDialog = Load<UIDialog>("UI/PlayerRecruitUI");
-			w.PartyInventoryUI = Load<Transform>("UI/WorldPartyInventoryUI");
+			w.PartyInventoryUI = Load<Transform>("UI/PlayerHud");
 			w.WorldMapDialog = Load<UIDialog>("UI/WorldMapUI");
 			w.WizardSelectDialog = Load<UIDialog>("UI/WizardSelectUI");
 			w.Music = new[] { Load<AudioClip>("Audio/World") };
@@ -196,6 +197,8 @@ public static class Scenes
 			b.DefaultWeapon = Load<Weapon>("Items/Weapons/Short Sword");
 			b.StunStatusSkill = Load<Skill>("Skills/Status/Stunned");
 			b.BezerkSkill = Load<Skill>("Skills/Status/Berserk");
+			b.BattleItemMenu = Load<BattleItemUI>("UI/BattleItemUI");
+			b.BattleSkillMenu = Load<BattleSkillUI>("UI/BattleSkillUI");
 		});
 		Add<TurnManager>(adventure, t =>
 		{

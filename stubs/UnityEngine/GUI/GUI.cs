@@ -105,6 +105,7 @@ namespace UnityEngine
         public static void DrawTextureWithTexCoords(Rect position, Texture image, Rect texCoords)
         {
             Record("Texture", position, image != null ? image.name : "");
+            if (GUIFrame.s_records != null) GUIFrame.s_records[GUIFrame.s_records.Count - 1].TexCoords = texCoords;
         }
 
         // Records the element in the Repaint pass; its rect in screen coordinates.

@@ -13,6 +13,7 @@ namespace UnityEngine
         public string Kind;
         public Rect Rect;
         public string Text;
+        public Rect TexCoords;
     }
 
     public static class GUIFrame
