@@ -14,8 +14,9 @@ public static class Program
 		string line;
 		while (!Application.QuitRequested && (line = input.ReadLine()) != null)
 		{
-			line = line.Trim();
-			if (line.Length == 0 || line.StartsWith("#")) continue;
+			int comment = line.IndexOf('#');
+			line = (comment >= 0 ? line.Substring(0, comment) : line).Trim();
+			if (line.Length == 0) continue;
 			if (line == "quit") break;
 			string error = Player.Command(line, Console.Out);
 			if (error != null) Console.WriteLine(error);

@@ -147,6 +147,7 @@ public static class Scenes
 			r.TileSet = Load<AnimatedTextureAtlas>("Atlases/WorldTiles");
 			r.TileStateColors = new Color32[] { new Color32(0, 0, 0, 255), new Color32(128, 128, 128, 255), new Color32(255, 255, 255, 255) };
 		});
+		Add<WorldIconRenderer>(worldRenderer);
 		worldRenderer.SetActive(true);
 
 		var worldUI = Make("WorldUI", "World");

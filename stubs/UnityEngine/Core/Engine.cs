@@ -21,7 +21,7 @@ namespace UnityEngine
 		public static NetworkReachability internetReachability { get { return NetworkReachability.NotReachable; } }
 		public static bool isEditor { get { return false; } }
 		public static string loadedLevelName { get { return PlayerLoop.CurrentScene; } }
-		public static bool QuitRequested { get; private set; }
+		public static bool QuitRequested { get; internal set; }
 
 		/// Loads the named scene at the end of the frame, as Unity does.
 		public static void LoadLevel(string name) { PlayerLoop.RequestScene(name); }

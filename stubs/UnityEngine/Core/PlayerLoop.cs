@@ -43,6 +43,7 @@ namespace UnityEngine
 			s_pendingDestroy.Clear();
 			s_pendingScene = null;
 			CurrentScene = null;
+			Application.QuitRequested = false;
 		}
 
 		internal static IEnumerable<GameObject> AllObjects() { return s_objects.Where(g => !g.m_destroyed).ToArray(); }
