@@ -86,9 +86,10 @@ public static class Scenes
 		ui.SetActive(true);
 	}
 
-	/// What every scene holds: its GameUI, message log, tool tips and tutorial.
+	/// What every scene holds: its camera, GameUI, message log, tool tips and tutorial.
 	static void Common()
 	{
+		UnityEngine.Object.Instantiate(Load<Camera>("Cameras/MainMenu"));
 		UnityEngine.Object.Instantiate(Load<GameObject>("UI/GameUI")).name = "GameUI";
 
 		var log = Make("MessageLog", null);
