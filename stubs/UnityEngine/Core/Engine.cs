@@ -19,8 +19,6 @@ namespace UnityEngine
 		public static string dataPath { get { return persistentDataPath; } }
 		public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
 		public static NetworkReachability internetReachability { get { return NetworkReachability.NotReachable; } }
-		public static bool isEditor { get { return false; } }
-		public static string loadedLevelName { get { return PlayerLoop.CurrentScene; } }
 		public static bool QuitRequested { get; internal set; }
 
 		/// Loads the named scene at the end of the frame, as Unity does.

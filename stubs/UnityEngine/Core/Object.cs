@@ -7,7 +7,6 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-	public enum HideFlags { None = 0, HideInHierarchy = 1, DontSave = 52, HideAndDontSave = 61 }
 	public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
 
 	public class Object
@@ -18,7 +17,6 @@ namespace UnityEngine
 		internal bool m_pendingDestroy;
 
 		public virtual string name { get; set; }
-		public HideFlags hideFlags { get; set; }
 
 		public int GetInstanceID() { return m_id; }
 		public override int GetHashCode() { return m_id; }
@@ -80,7 +78,6 @@ namespace UnityEngine
 			return so;
 		}
 		public static T CreateInstance<T>() where T : ScriptableObject { return (T)CreateInstance(typeof(T)); }
-		public static ScriptableObject CreateInstance(string className) { return CreateInstance(Cloner.FindType(className)); }
 	}
 
 	public class GameObject : Object
@@ -127,8 +124,7 @@ namespace UnityEngine
 			c.m_gameObject = this;
 			m_components.Add(c);
 			foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
-				foreach (var rt in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-					if (rt != null && GetComponent(rt) == null) AddComponent(rt);
+				if (GetComponent(req.m_Type0) == null) AddComponent(req.m_Type0);
 			if (!m_isAsset && activeInHierarchy) PlayerLoop.Awaken(c);
 			return c;
 		}
@@ -191,9 +187,8 @@ namespace UnityEngine
 			}
 			return PlayerLoop.AllObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
 		}
-		public static GameObject FindWithTag(string tag) { return FindGameObjectsWithTag(tag).FirstOrDefault(); }
+		public static GameObject FindWithTag(string tag) { return PlayerLoop.AllObjects().FirstOrDefault(g => g.tag == tag && g.activeInHierarchy); }
 		public static GameObject FindGameObjectWithTag(string tag) { return FindWithTag(tag); }
-		public static GameObject[] FindGameObjectsWithTag(string tag) { return PlayerLoop.AllObjects().Where(g => g.tag == tag && g.activeInHierarchy).ToArray(); }
 
 		internal override void DestroyNow()
 		{
@@ -272,14 +267,12 @@ namespace UnityEngine
 				if (m_awoken && gameObject.activeInHierarchy) PlayerLoop.Invoke(this, value ? "OnEnable" : "OnDisable");
 			}
 		}
-		public bool isActiveAndEnabled { get { return m_enabled && gameObject.activeInHierarchy; } }
 	}
 
 	public class MonoBehaviour : Behaviour
 	{
 		internal readonly List<Coroutine> m_coroutines = new List<Coroutine>();
 		internal Action m_onGUI;
-		public bool useGUILayout { get; set; } = true;
 
 		public Coroutine StartCoroutine(IEnumerator routine)
 		{
@@ -291,7 +284,9 @@ namespace UnityEngine
 		public Coroutine StartCoroutine(string methodName, object value = null)
 		{
 			var m = PlayerLoop.FindMethod(GetType(), methodName);
-			return StartCoroutine((IEnumerator)m.Invoke(this, m.GetParameters().Length == 0 ? null : new[] { value }));
+			var co = StartCoroutine((IEnumerator)m.Invoke(this, m.GetParameters().Length == 0 ? null : new[] { value }));
+			co.m_method = methodName;
+			return co;
 		}
 		public void StopCoroutine(Coroutine co) { if (co != null) co.m_done = true; }
 		public void StopCoroutine(IEnumerator routine) { foreach (var co in m_coroutines) if (co.m_stack.Contains(routine)) co.m_done = true; }
@@ -299,17 +294,6 @@ namespace UnityEngine
 		public void StopAllCoroutines() { foreach (var co in m_coroutines) co.m_done = true; }
 
 		public void Invoke(string methodName, float time) { PlayerLoop.Schedule(Time.time + time, () => { if (this) PlayerLoop.Invoke(this, methodName); }, this, methodName); }
-		public void InvokeRepeating(string methodName, float time, float repeatRate)
-		{
-			Action run = null;
-			run = () => { if (!this) return; PlayerLoop.Invoke(this, methodName); PlayerLoop.Schedule(Time.time + repeatRate, run, this, methodName); };
-			PlayerLoop.Schedule(Time.time + time, run, this, methodName);
-		}
-		public void CancelInvoke() { PlayerLoop.CancelInvoke(this, null); }
-		public void CancelInvoke(string methodName) { PlayerLoop.CancelInvoke(this, methodName); }
-		public bool IsInvoking(string methodName) { return PlayerLoop.IsInvoking(this, methodName); }
-
-		public static void print(object message) { Debug.Log(message); }
 	}
 
 	public class YieldInstruction {}
@@ -318,8 +302,6 @@ namespace UnityEngine
 		internal float m_seconds;
 		public WaitForSeconds(float seconds) { m_seconds = seconds; }
 	}
-	public class WaitForEndOfFrame : YieldInstruction {}
-	public class WaitForFixedUpdate : YieldInstruction {}
 
 	/// A running coroutine: a stack of nested enumerators stepped once a frame by the player loop.
 	public class Coroutine : YieldInstruction
@@ -363,9 +345,8 @@ namespace UnityEngine
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
 	public class RequireComponent : Attribute
 	{
-		public Type m_Type0, m_Type1, m_Type2;
+		public Type m_Type0;
 		public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
-		public RequireComponent(Type requiredComponent, Type requiredComponent2) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; }
 	}
 	[AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]
 	public class ContextMenu : Attribute { public ContextMenu(string itemName) {} }
@@ -373,20 +354,4 @@ namespace UnityEngine
 	public class SerializeField : Attribute {}
 	[AttributeUsage(AttributeTargets.Field)]
 	public class TextAreaAttribute : Attribute { public TextAreaAttribute() {} public TextAreaAttribute(int minLines, int maxLines) {} }
-	[AttributeUsage(AttributeTargets.Field)]
-	public class HideInInspector : Attribute {}
-	[AttributeUsage(AttributeTargets.Field)]
-	public class RangeAttribute : Attribute { public RangeAttribute(float min, float max) {} }
-	[AttributeUsage(AttributeTargets.Field)]
-	public class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) {} }
-	[AttributeUsage(AttributeTargets.Field)]
-	public class HeaderAttribute : Attribute { public HeaderAttribute(string header) {} }
-	[AttributeUsage(AttributeTargets.Class)]
-	public class ExecuteInEditMode : Attribute {}
-	[AttributeUsage(AttributeTargets.Class)]
-	public class AddComponentMenu : Attribute { public AddComponentMenu(string menuName) {} }
-	[AttributeUsage(AttributeTargets.Class)]
-	public class CreateAssetMenuAttribute : Attribute { public string fileName { get; set; } public string menuName { get; set; } public int order { get; set; } }
-	[AttributeUsage(AttributeTargets.Class)]
-	public class DisallowMultipleComponent : Attribute {}
 }

@@ -145,7 +145,5 @@ namespace UnityEngine
 		}
 
 		internal static void Schedule(float time, Action action, MonoBehaviour owner = null, string method = null) { s_scheduled.Add((time, action, owner, method)); }
-		internal static void CancelInvoke(MonoBehaviour owner, string method) { s_scheduled.RemoveAll(s => s.owner == owner && (method == null || s.method == method)); }
-		internal static bool IsInvoking(MonoBehaviour owner, string method) { return s_scheduled.Any(s => s.owner == owner && s.method == method); }
 	}
 }

@@ -38,25 +38,18 @@ namespace UnityEngine
 	}
 
 	public class Sprite : Object {}
-	public class Shader : Object
-	{
-		public static Shader Find(string name) { return new Shader { name = name }; }
-	}
+	public class Shader : Object {}
 
 	public class Material : Object
 	{
 		readonly Dictionary<string, object> m_values = new Dictionary<string, object>();
-		public Material() {}
-		public Material(Material source) { shader = source.shader; color = source.color; mainTexture = source.mainTexture; }
 		public Shader shader { get; set; }
 		public Color color { get; set; } = Color.white;
 		public Texture mainTexture { get; set; }
 		public Vector2 mainTextureOffset { get; set; }
 		public Vector2 mainTextureScale { get; set; } = new Vector2(1, 1);
 		public void SetTexture(string name, Texture t) { m_values[name] = t; if (name == "_MainTex") mainTexture = t; }
-		public Texture GetTexture(string name) { return name == "_MainTex" ? mainTexture : m_values.TryGetValue(name, out var v) ? v as Texture : null; }
 		public void SetFloat(string name, float v) { m_values[name] = v; }
-		public float GetFloat(string name) { return m_values.TryGetValue(name, out var v) ? (float)v : 0; }
 		public void SetVector(string name, Vector4 v) { m_values[name] = v; }
 		public void SetColor(string name, Color c) { if (name == "_Color") color = c; else m_values[name] = c; }
 	}
@@ -66,7 +59,6 @@ namespace UnityEngine
 		[SerializeField] Material[] m_materials = { new Material() };
 		public bool enabled { get; set; } = true;
 		public Material material { get { return m_materials.Length > 0 ? m_materials[0] : null; } set { m_materials = new[] { value }; } }
-		public Material sharedMaterial { get { return material; } set { material = value; } }
 		public Material[] materials { get { return m_materials; } set { m_materials = value; } }
 	}
 	public class MeshRenderer : Renderer {}
@@ -86,8 +78,6 @@ namespace UnityEngine
 	{
 		public static Camera main { get { return Array.Find(FindObjectsOfType<Camera>(), c => c.enabled && c.CompareTag("MainCamera")); } }
 		public static Camera current { get { return main; } }
-		public float fieldOfView { get; set; } = 60;
-		public Color backgroundColor { get; set; }
 		public Rect rect { get; set; } = new Rect(0, 0, 1, 1);
 		public Rect pixelRect { get { return new Rect(0, 0, Screen.width, Screen.height); } }
 		public Ray ScreenPointToRay(Vector3 position) { return new Ray(transform.position, transform.forward); }
@@ -157,7 +147,6 @@ namespace UnityEngine
 		public static int StringToHash(string name) { return name.GetHashCode(); }
 		public void SetBool(int id, bool value) { m_bools[id] = value; }
 		public void SetBool(string name, bool value) { SetBool(StringToHash(name), value); }
-		public bool GetBool(int id) { return m_bools.TryGetValue(id, out bool v) && v; }
 	}
 	public class ParticleSystem : Component
 	{
