@@ -93,7 +93,7 @@ public static class Scenes
 		UnityEngine.Object.Instantiate(Load<GameObject>("UI/GameUI")).name = "GameUI";
 
 		var log = Make("MessageLog", null);
-		Add<MessageLog>(log);
+		Add<MessageLog>(log, m => { m.Lifetime = 5; m.Position = new Vector2(44, 12); m.LineHeight = 12; m.LineSpacing = 12; });
 		Add<ToolTipUI>(log);
 		Add<TutorialManager>(log);
 		log.SetActive(true);
@@ -172,8 +172,8 @@ public static class Scenes
 		var townUI = Make("TownUI", "Town");
 		Add<TownUI>(townUI, t =>
 		{
-			t.LotLocation = Enumerable.Range(0, 12).Select(i => new TownLot { Position = new Vector3(i % 4 * 2, 0, i / 4 * 2) }).ToArray();
 			t.FastTravelDialog = Load<UIDialog>("UI/FastTravelUI");
+			t.Music = Load<AudioClip>("Audio/Town");
 		});
 		Add<TownRenderer>(townUI);
 		townUI.SetActive(true);

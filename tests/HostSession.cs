@@ -3,7 +3,9 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-[CollectionDefinition("Host", DisableParallelization = true)]
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+[CollectionDefinition("Host")]
 public class HostCollection {}
 
 /// A run of the program from its start, in fresh folders, driven by the host's commands.
