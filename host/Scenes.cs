@@ -163,9 +163,10 @@ public static class Scenes
 			w.WorldMapDialog = Load<UIDialog>("UI/WorldMapUI");
 			w.WizardSelectDialog = Load<UIDialog>("UI/WizardSelectUI");
 			w.Music = new[] { Load<AudioClip>("Audio/World") };
-			w.TownProfileArea = new Rect(0, 0, 320, 40);
-			w.ControlPanelArea = new Rect(0, 200, 320, 40);
-			w.WorldTileArea = new Rect(0, 40, 320, 160);
+			w.TownProfileArea = new Rect(0, 0, 26, 120);
+			w.PartyProfilePosition = new Vector2(30, 0);
+			w.ControlPanelArea = new Rect(0, 120, 26, 120);
+			w.WorldTileArea = new Rect(26, 0, 294, 240);
 		});
 		worldUI.SetActive(true);
 
@@ -201,6 +202,15 @@ public static class Scenes
 			b.BezerkSkill = Load<Skill>("Skills/Status/Berserk");
 			b.BattleItemMenu = Load<BattleItemUI>("UI/BattleItemUI");
 			b.BattleSkillMenu = Load<BattleSkillUI>("UI/BattleSkillUI");
+			b.ActionButtons = new[]
+			{
+				new ButtonInfo { Name = "Attack", ToolInfo = "Attack", IconType = IconTypes.Attack, Key = KeyCommand.Attack },
+				new ButtonInfo { Name = "Skill", ToolInfo = "Use a skill", IconType = IconTypes.Skill, Key = KeyCommand.UseSkill },
+				new ButtonInfo { Name = "Item", ToolInfo = "Use an item", IconType = IconTypes.Item, Key = KeyCommand.UseItem },
+				new ButtonInfo { Name = "Wait", ToolInfo = "Wait", IconType = IconTypes.Hourglass, Key = KeyCommand.Wait },
+			};
+			b.AutoAttackButton = new ButtonInfo { Name = "Auto Battle", ToolInfo = "Auto Battle Disabled", IconType = IconTypes.AutoAttack, Key = KeyCommand.AutoAttack };
+			b.AutoAttackButtonPos = new Vector2(290, 210);
 		});
 		Add<TurnManager>(adventure, t =>
 		{
