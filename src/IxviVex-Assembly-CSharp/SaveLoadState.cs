@@ -111,18 +111,18 @@ public class SaveData
 	{
 		[XmlElement("TrainerWorldObject", typeof(TrainerWorldObject))]
 		[XmlElement("MonsterWorldObject", typeof(MonsterWorldObject))]
-		[XmlElement("InteractiveWorldObject", typeof(InteractiveWorldObject))]
-		[XmlElement("DungeonWorldObject", typeof(DungeonWorldObject))]
 		[XmlElement("ThievesGuildWorldObject", typeof(ThievesGuildWorldObject))]
 		[XmlElement("TreasureWorldObject", typeof(TreasureWorldObject))]
 		[XmlElement("VoidWorldObject", typeof(VoidWorldObject))]
 		[XmlElement("MineWorldObject", typeof(MineWorldObject))]
 		[XmlElement("QuestWorldObject", typeof(QuestWorldObject))]
-		[XmlElement("Town", typeof(Town))]
 		[XmlElement("ForgeWorldObject", typeof(ForgeWorldObject))]
 		[XmlElement("TownProxy", typeof(TownProxy))]
 		[XmlElement("CapturableTown", typeof(CapturableTown))]
 		[XmlElement("CrystalTowerWorldObject", typeof(CrystalTowerWorldObject))]
+		[XmlElement("InteractiveWorldObject", typeof(InteractiveWorldObject))]
+		[XmlElement("DungeonWorldObject", typeof(DungeonWorldObject))]
+		[XmlElement("Town", typeof(Town))]
 		public List<WorldObject>  WorldObjects;
 	}
 	public WorldObjectList WorldObjects;
@@ -134,8 +134,8 @@ public class SaveData
 		[XmlElement("MultiPhaseQuest", typeof(MultiPhaseQuest))]
 		[XmlElement("TimedWorldQuest", typeof(TimedWorldQuest))]
 		[XmlElement("WorldQuest", typeof(WorldQuest))]
-		[XmlElement("Quest", typeof(Quest))]
 		[XmlElement("MultiStageQuest", typeof(MultiStageQuest))]
+		[XmlElement("Quest", typeof(Quest))]
 		public List<Quest> Quests;
 	}
 	public QuestList Quests;

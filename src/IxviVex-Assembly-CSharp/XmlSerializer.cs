@@ -45,10 +45,7 @@ public class XMLSerializer
 			w.Formatting = Formatting.Indented;
 			w.IndentChar = ' ';
 			w.Indentation = 3;
-			w.Settings.Indent = true;
-			w.Settings.NewLineChars = "\n\r";
-			w.Settings.NewLineHandling = NewLineHandling.Replace;
-			w.Settings.NewLineOnAttributes = true;
+			// (Mono's XmlWriter.Settings made a fresh XmlWriterSettings that XmlTextWriter never read; .NET's is null)
 			XmlSerializerNamespaces namespaces = new  XmlSerializerNamespaces();
 			namespaces.Add(string.Empty, string.Empty);  
 			xmlizedString.Serialize(w, obj, namespaces);

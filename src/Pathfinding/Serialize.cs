@@ -234,7 +234,7 @@ public static class Serialize
 			
 			object value = null;
 			
-			string nil = reader.GetAttribute("d6p1:nil");
+			string nil = reader.GetAttribute("nil", "http://www.w3.org/2001/XMLSchema-instance");
 			if("true" != nil) {
 				Type xmlType = type.GetInterface("IXmlSerializable");
 				if(null != xmlType) {
@@ -243,8 +243,11 @@ public static class Serialize
 					value = Activator.CreateInstance(type);
 					ReadObject(reader, type, value);
 				}
+			} else {
+				reader.Skip();
 			}
 			list.Add(value);
+			reader.MoveToContent();
 		}
 		return list;
 	}

@@ -7,15 +7,15 @@ public class Town : WorldObject
 {
     public class BuildingListWrapper
     {
-        [XmlElement("BuildingStore", typeof(BuildingStore))]
         [XmlElement("BuildingEnchanter", typeof(BuildingEnchanter))]
         [XmlElement("BuildingStables", typeof(BuildingStables))]
         [XmlElement("BuildingGuardTower", typeof(BuildingGuardTower))]
-        [XmlElement("Building", typeof(Building))]
         [XmlElement("BuildingProducer", typeof(BuildingProducer))]
         [XmlElement("BuildingTemple", typeof(BuildingTemple))]
         [XmlElement("BuildingEmpty", typeof(BuildingEmpty))]
         [XmlElement("BuildingTownHall", typeof(BuildingTownHall))]
+        [XmlElement("BuildingStore", typeof(BuildingStore))]
+        [XmlElement("Building", typeof(Building))]
         public List<Building> Buildings;
     }
 

@@ -46,12 +46,12 @@ public class TileMap : ITileMap
 	
 	public int Width
 	{
-		get; private set;
+		get; set;
 	}
 	
 	public int Height
 	{
-		get; private set;
+		get; set;
 	}
 	
 	public TileMap()

@@ -178,6 +178,13 @@ public class Building : IXmlSerializable
             }
         }
 
+        // Unity's XmlSerializer read the end tag that ReadXml (and the overrides after it) leave
+        void IXmlSerializable.ReadXml( XmlReader reader )
+        {
+            ReadXml( reader );
+            reader.ReadEndElement();
+        }
+
         public virtual void WriteXml( XmlWriter writer )
         {
             XmlWriterEx.Write( writer, Type.Name );

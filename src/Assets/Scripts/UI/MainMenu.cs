@@ -120,7 +120,7 @@ public class MainMenu : MonoBehaviour {
 			}
 
 
-			string filename = SaveLoadXml.GetSaveGameFile(LastSaveSlot);
+			string filename = LastSaveAuto ? SaveLoadXml.GetAutoSaveGameFile(LastSaveSlot) : SaveLoadXml.GetSaveGameFile(LastSaveSlot);
 			filename = Path.Combine(SaveLoadXml.GetSaveFolder(), filename);
 			if (!File.Exists(filename)) {
 				HasPreviousGame = false;

@@ -132,6 +132,12 @@ public class Quest : IXmlSerializable {
         }
     }
 
+    // Unity's XmlSerializer read the end tag that ReadXml (and the overrides after it) leave
+    void IXmlSerializable.ReadXml(XmlReader reader) {
+        ReadXml(reader);
+        reader.ReadEndElement();
+    }
+
     public virtual void WriteXml(XmlWriter writer) {
         writer.Write((Type as QuestType).name);
         writer.Write(Completed);

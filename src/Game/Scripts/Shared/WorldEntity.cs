@@ -33,6 +33,13 @@ public class WorldEntity : IXmlSerializable
         }
     }
 
+    // Unity's XmlSerializer read the end tag that ReadXml (and the overrides after it) leave
+    void IXmlSerializable.ReadXml(XmlReader reader)
+    {
+        ReadXml(reader);
+        reader.ReadEndElement();
+    }
+
     public virtual void WriteXml(XmlWriter writer)
     {
         writer.Write(Position);

@@ -100,6 +100,7 @@ public class Buff : IXmlSerializable {
             Skill skill = Array.Find(Skill.GetSkills(), s => s.Name == statusSkillName);
             StatusSkill = skill;
         }
+        reader.ReadEndElement();
     }
     
     public void WriteXml(System.Xml.XmlWriter writer) {

@@ -200,11 +200,7 @@ public class Character : Creature
             reader.ReadStartElement();
             Serialize.ReadObjectInternals(reader, typeof(Creature), this);
             Serialize.ReadObjectDerived(reader, typeof(Creature), typeof(Character), this);
-
-            // NOTE: There is no call to reader.ReadEndElement because we cannot skip whitespace.
-            // We can't use MoveToContent here because we also need to skip comments and things.
-            // Since comments and whitespace are read, it's up to ReadObjectDerived (in our case)
-            // to pass those back to us.
+            reader.ReadEndElement();
         }
         else
         {

@@ -56,6 +56,7 @@ public class StatsDB : IXmlSerializable
         {
             State.Add(names[current], values[current]);
         }
+        reader.ReadEndElement();
     }
     public virtual void WriteXml(System.Xml.XmlWriter writer)
     {
