@@ -163,6 +163,7 @@ public static class Scenes
 			w.WorldMapDialog = Load<UIDialog>("UI/WorldMapUI");
 			w.WizardSelectDialog = Load<UIDialog>("UI/WizardSelectUI");
 			w.Music = new[] { Load<AudioClip>("Audio/World") };
+			w.ViewScrollRate = 4;
 			w.TownProfileArea = new Rect(0, 0, 26, 120);
 			w.PartyProfilePosition = new Vector2(30, 0);
 			w.ControlPanelArea = new Rect(0, 120, 26, 120);

@@ -31,6 +31,8 @@ public class StartTests
 
 		HostSession.Do("click icons:wait", "frames 5");
 		Assert.Contains("Day 2", HostSession.Screen());
+		HostSession.Do("frames 200", "click icons:wait", "frames 5");
+		Assert.Contains("Day 3", HostSession.Screen());
 
 		HostSession.Do("click icons:settings", "frames 2", "click icons:quit", "frames 2");
 		Assert.Contains("Quit Game?", HostSession.Screen());
