@@ -35,6 +35,7 @@ namespace UnityEngine
 		public static float fixedDeltaTime { get; set; } = 0.02f;
 		public static float realtimeSinceStartup { get { return time; } }
 		internal static void Advance(float step) { deltaTime = step; time += step; }
+		internal static void Restart() { deltaTime = 0; time = 0; }
 	}
 
 	public struct Resolution

@@ -35,7 +35,7 @@ namespace UnityEngine
 		}
 		internal static void RequestScene(string name) { s_pendingScene = name; }
 
-		/// Ends every object, kept or not (a fresh start of the player).
+		/// Ends every object, kept or not, and starts the clock and Random over (a fresh start of the player).
 		public static void Reset()
 		{
 			foreach (var go in s_objects.Where(g => g.transform.parent == null).ToArray()) go.DestroyNow();
@@ -44,6 +44,8 @@ namespace UnityEngine
 			s_pendingScene = null;
 			CurrentScene = null;
 			Application.QuitRequested = false;
+			Time.Restart();
+			Random.seed = 0;
 		}
 
 		internal static IEnumerable<GameObject> AllObjects() { return s_objects.Where(g => !g.m_destroyed).ToArray(); }
@@ -61,7 +63,7 @@ namespace UnityEngine
 			Time.Advance(FrameTime);
 			GUIFrame.BeginFrame();
 			foreach (var b in Live()) StartIfNeeded(b);
-			foreach (var b in Live()) if (b.m_started) Invoke(b, "Update");
+			foreach (var b in Live()) if (b.m_started && b && b.enabled && b.gameObject.activeInHierarchy) Invoke(b, "Update");
 			foreach (var s in s_scheduled.Where(s => s.time <= Time.time).ToArray())
 			{
 				s_scheduled.Remove(s);

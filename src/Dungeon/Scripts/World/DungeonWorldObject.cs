@@ -752,10 +752,7 @@ public class DungeonWorldObject : WorldObject
 			writer.Formatting = Formatting.Indented;
 			writer.IndentChar = ' ';
 			writer.Indentation = 3;
-			writer.Settings.Indent = true;
-			writer.Settings.NewLineChars = "\n\r";
-			writer.Settings.NewLineHandling = NewLineHandling.Replace;
-			writer.Settings.NewLineOnAttributes = true;
+			// (Mono's XmlWriter.Settings made a fresh XmlWriterSettings that XmlTextWriter never read; .NET's is null)
 
 			m_dungeon.SaveDungeon( writer, saveStateOnly);
 

@@ -1,0 +1,123 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text.RegularExpressions;
+using DungeonGenerator;
+using UnityEngine;
+using Xunit;
+
+[Collection("Host")]
+public class AdventureTests
+{
+	/// The centre of the map tile under the world-map picture (a 32x32 icon standing on a 32x16 tile) nearest to a point.
+	static string Tile(string screen, string picture, float nearX = 160, float nearY = 120)
+	{
+		var tiles = Regex.Matches(screen, @"Texture \((-?\d+),(-?\d+),32,32\) " + picture + "\n")
+			.Select(m => (x: float.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture) + 16, y: float.Parse(m.Groups[2].Value, CultureInfo.InvariantCulture) + 24));
+		var tile = tiles.OrderBy(t => (t.x - nearX) * (t.x - nearX) + (t.y - nearY) * (t.y - nearY)).First();
+		return string.Format(CultureInfo.InvariantCulture, "click {0} {1}", tile.x, tile.y);
+	}
+
+	static void Turns(string keys)
+	{
+		foreach (char key in keys) HostSession.Do("key " + (key == '_' ? "Space" : key.ToString()), "frames 30");
+	}
+
+	[Fact]
+	public void ANewPartyWalksToTheCaveFightsItsFirstBattleAndReturnsToTheWorld()
+	{
+		MyRandom.Seed = 0; // as the program starts: the clock at 0
+		HostSession.Start();
+		HostSession.Do(HostSession.NewGame);
+		string world = HostSession.Screen();
+		string party = Tile(world, "WorldTiles:party_0");
+		string[] xy = party.Split(' ');
+		string cave = Tile(world, "WorldTiles:dungeon", float.Parse(xy[1], CultureInfo.InvariantCulture), float.Parse(xy[2], CultureInfo.InvariantCulture));
+
+		HostSession.Do(party, "frames 2", cave, "frames 2");
+		Assert.Contains("Tutorial Cave\n Lv 1\n Risk: Moderate", HostSession.Screen());
+		HostSession.Do(cave, "frames 60");
+		var caveObject = Game.World.Objects.OfType<DungeonWorldObject>().Single(d => d.Name == "Tutorial Cave");
+		Assert.Equal(caveObject.Position, Game.World.Parties[0].Position);
+
+		HostSession.Do(Tile(HostSession.Screen(), "WorldTiles:party_0"), "frames 3");
+		Assert.Contains("Goal   : Destroy all monsters", HostSession.Screen());
+		HostSession.Do("click icons:ok", "frames 5");
+		Assert.Equal(GameMode.Adventure, Game.CurrentMode);
+		Assert.Contains("Dungeon Crawling", HostSession.Screen());
+		HostSession.Do("click icons:ok", "frames 5");
+		Assert.Contains("icons:up", HostSession.Screen());
+
+		// Through open sides only: north, then west onto the teleporter, the entrance room's only way on; then round to face north.
+		var player = Dungeon.Instance.GetActivePlayer().GetComponent<GridTransform>();
+		Point start = player.Position;
+		Turns("QWQW");
+		Assert.Equal(new Point(6, 4), player.Position);
+		Turns("QWEWWE");
+		Assert.Equal(new Point(4, 3), player.Position);
+		Assert.Equal(GridDirection.North, player.Direction);
+
+		// Waiting lets the monsters wander; the one that comes to face the party starts a battle.
+		for (int i = 0; i < 10 && TurnManager.Instance.Mode != TurnManager.TurnModes.Battle; i++) Turns("_");
+		Assert.Equal(TurnManager.TurnModes.Battle, TurnManager.Instance.Mode);
+		string battle = HostSession.Screen();
+		Assert.Contains("icons:autoattack", battle);
+		Assert.Matches(@"(Goblin|Skeleton)\(\d\) : HP \d+/\d+", battle);
+
+		for (int i = 0; i < 60 && TurnManager.Instance.Mode == TurnManager.TurnModes.Battle; i++)
+			if (Player.Command("click icons:attack", System.IO.TextWriter.Null) == null) HostSession.Do("frames 20"); else HostSession.Do("frames 5");
+		string victory = HostSession.Screen();
+		Assert.Contains("Victory!", victory);
+		Assert.Matches(@"\d+ XP", victory);
+		HostSession.Do("click icons:ok", "frames 5");
+		Assert.All(Game.World.Parties[0].Party.LivingMembers, c => Assert.True(c.XP > 0));
+
+		// Back by the teleporter to the entrance door, facing it, and out.
+		Turns("EWWQW");
+		Assert.Equal(new Point(1, 2), player.Position);
+		Turns("EWEWE");
+		Assert.Equal(start, player.Position);
+		HostSession.Do("click Entrance", "frames 3");
+		Assert.Contains("Do you wish to leave?", HostSession.Screen());
+		HostSession.Do("click icons:ok", "frames 10");
+		Assert.Equal(GameMode.World, Game.CurrentMode);
+		Assert.Null(Dungeon.Instance.Players);
+		Assert.False(caveObject.Cleared);
+		Assert.Contains("WorldTiles:party_0", HostSession.Screen());
+	}
+
+	/// Every entrance, exit, monster, treasure, trap and teleporter of a seeded cave can be reached from the entrance,
+	/// walking through open sides and doors, taking teleporters, and opening a locked door only once its key's cell is reached.
+	[Fact]
+	public void EverySpecialCellOfASeededCaveCanBeReachedFromTheEntrance()
+	{
+		var style = Resources.Load<DungeonStyle>("Dungeons/Styles/Cave");
+		foreach (int seed in new[] { 269567713, 1, 4242 })
+		{
+			Map map = Map.Generate(12, 11, seed, Dungeon.DungeonVersion, style.Settings, style.DefaultMission.Settings,
+				new DungeonFloorSettings { entranceIsDoor = true, singleExit = true }, style.Distribution, false, new Point(0, 0));
+			Assert.Equal(SpecialCellType.Entrance, map.SpecialCells[0].Type);
+
+			var reached = new HashSet<Point> { map.SpecialCells[0].Location };
+			bool grew = true;
+			while (grew)
+			{
+				int before = reached.Count;
+				var open = new Queue<Point>(reached);
+				while (open.Count > 0)
+				{
+					Point p = open.Dequeue();
+					var next = map.Neighbours(p).Where(n => !map.LockedDoors.Any(d => !reached.Contains(d.Key) && ((d.P0 == p && d.P1 == n) || (d.P1 == p && d.P0 == n))))
+						.Concat(map.SpecialCells.Where(s => s.Type == SpecialCellType.Teleporter && s.Location == p).Select(s => s.Location2));
+					foreach (Point n in next)
+						if (reached.Add(n)) open.Enqueue(n);
+				}
+				grew = reached.Count > before;
+			}
+
+			Assert.Contains(map.SpecialCells, s => s.Type == SpecialCellType.Monster);
+			Assert.All(map.SpecialCells, s => Assert.Contains(s.Location, reached));
+		}
+	}
+}
