@@ -22,7 +22,7 @@ public class GameStats {
 	public void Write() {
 		PlayerPrefs.SetInt("Stats", 1);
 		var time = TimeSpan.FromSeconds(TimePlayed);
-		PlayerPrefs.SetInt("HoursPlayed", time.Hours);
+		PlayerPrefs.SetInt("HoursPlayed", (int)time.TotalHours);
 		PlayerPrefs.SetInt("MinutesPlayed", time.Minutes);
 		PlayerPrefs.SetInt("SecondsPlayed", time.Seconds);
 		PlayerPrefs.SetInt("NumHeroesRecruited", HeroesRecruited);
