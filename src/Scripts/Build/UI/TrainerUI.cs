@@ -56,6 +56,10 @@ public class TrainerUI : MonoBehaviour
                 }
                 m_sortColumn = header;
             }, item => m_selectedItem = item, CanSelect, LearnSkill);
+
+            if (GameUI.Button((GameUI.ScreenWidth - GameUI.ButtonWidth) * 0.5f, GameUI.ScreenHeight - GameUI.ButtonHeight - GameUI.ButtonSpacing * 3, GameUI.OkButton)) {
+                m_hud.OnDone();
+            }
         }
     }
 
