@@ -221,6 +221,10 @@ public static class Scenes
 		Add<MissionManager>(adventure);
 		adventure.SetActive(true);
 
+		var hud = Make("HudBackground", null);
+		Add<HudBackground>(hud, h => { h.GUIDepth = 10; h.Background = Load<Texture>("Art/UI/hud"); });
+		hud.SetActive(true);
+
 		var controller = Make("GameController", null);
 		Add<GameController>(controller);
 		controller.SetActive(true);
