@@ -96,7 +96,6 @@ public class Party : IXmlSerializable
 		reader.MoveToContent();
 		while (reader.NodeType != XmlNodeType.EndElement)
 		{
-			int depth = reader.Depth;
 			if (reader.GetAttribute("nil", XmlSchema.InstanceNamespace) == "true")
 			{
 				Members.Add(null);
@@ -106,11 +105,6 @@ public class Party : IXmlSerializable
 			{
 				Members.Add(reader.Read<Character>());
 			}
-
-			// Character.ReadXml leaves its end tag to the serializer, as Unity's XmlSerializer skipped to it
-			reader.MoveToContent();
-			if (reader.Depth == depth && reader.NodeType == XmlNodeType.EndElement)
-				reader.ReadEndElement();
 			reader.MoveToContent();
 		}
 		reader.ReadEndElement();
