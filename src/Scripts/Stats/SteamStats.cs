@@ -500,7 +500,11 @@ class SteamStats : MonoBehaviour
 
     public static void IncrementStat( string statName )
     {
-        IncrementStat( (Stat) Enum.Parse( typeof( Stat ), statName ) );
+        Stat stat;
+        if( Enum.TryParse( statName, out stat ) )
+        {
+            IncrementStat( stat );
+        }
     }
 
 	public static void UnlockAchievement( Achievement ach )
