@@ -52,7 +52,7 @@ public static class Player
 			string[] xy = rest.Split(' ');
 			if (xy.Length == 2 && float.TryParse(xy[0], NumberStyles.Float, CultureInfo.InvariantCulture, out float x) && float.TryParse(xy[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float y))
 				return Click(x, y);
-			var target = GUIFrame.LastFrame.LastOrDefault(e => (AtlasEntry(e) ?? e.Text) == rest);
+			var target = GUIFrame.LastFrame.LastOrDefault(e => OnScreen(e) && (AtlasEntry(e) ?? e.Text) == rest);
 			if (target != null) return Click(target.Rect.center.x, target.Rect.center.y);
 			var sprite = Visible().FirstOrDefault(r => r.gameObject.name == rest);
 			if (sprite == null) return "Nothing drawn with the text '" + rest + "'";
@@ -92,6 +92,11 @@ public static class Player
 		PlayerLoop.RunFrame();
 	}
 
+	static bool OnScreen(GUIElementRecord e)
+	{
+		return e.Rect.xMax > 0 && e.Rect.yMax > 0 && e.Rect.x < Screen.width && e.Rect.y < Screen.height;
+	}
+
 	/// The atlas picture that a texture draw shows, as "texture:entry", when a loaded atlas has it.
 	static string AtlasEntry(GUIElementRecord e)
 	{
@@ -110,7 +115,7 @@ public static class Player
 	/// What the last frame drew, then the visible objects: active, with an enabled Renderer, in front of the main camera.
 	public static void Screenshot(TextWriter output)
 	{
-		foreach (var e in GUIFrame.LastFrame.Where(e => e.Rect.xMax > 0 && e.Rect.yMax > 0 && e.Rect.x < Screen.width && e.Rect.y < Screen.height))
+		foreach (var e in GUIFrame.LastFrame.Where(OnScreen))
 			output.WriteLine("{0} ({1:0},{2:0},{3:0},{4:0}) {5}", e.Kind, e.Rect.x, e.Rect.y, e.Rect.width, e.Rect.height, AtlasEntry(e) ?? e.Text);
 		foreach (var r in Visible())
 			output.WriteLine("Sprite {0}", r.gameObject.name);
