@@ -10,11 +10,6 @@ namespace Steamworks
 
         public static bool Init() => true;
 
-        public static void Shutdown()
-        {
-            lock (s_pending) s_pending.Clear();
-        }
-
         // Delivers every callback queued so far to the Callback<T> objects registered for its type.
         public static void RunCallbacks()
         {

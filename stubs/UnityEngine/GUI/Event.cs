@@ -28,7 +28,6 @@ namespace UnityEngine
         public Vector2 mousePosition { get { return GUI.ToLocal(screenMouse); } }
 
         public bool isKey { get { return type == EventType.KeyDown || type == EventType.KeyUp; } }
-        public bool isMouse { get { return type == EventType.MouseDown || type == EventType.MouseUp || type == EventType.MouseMove || type == EventType.MouseDrag; } }
 
         // As in Unity, Repaint and Layout events cannot be used.
         public void Use()

@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Text;
 
 namespace UnityEngine
 {
@@ -39,7 +38,6 @@ namespace UnityEngine
         internal static readonly HashSet<KeyCode> s_keys = new HashSet<KeyCode>();
         internal static readonly HashSet<int> s_buttons = new HashSet<int>();
         internal static float s_scroll;
-        internal static string s_inputString = "";
 
         // The elements recorded in the last Repaint pass, in draw order.
         public static IReadOnlyList<GUIElementRecord> LastFrame { get { return s_last; } }
@@ -79,7 +77,6 @@ namespace UnityEngine
         public static void BeginFrame()
         {
             ClearFrame();
-            StringBuilder typed = new StringBuilder();
             foreach (Pending p in s_queue)
             {
                 switch (p.kind)
@@ -99,18 +96,15 @@ namespace UnityEngine
                     case InputKind.Key:
                         char c = CharOf(p.key);
                         s_keys.Add(p.key);
-                        if (c != '\0') typed.Append(c);
                         s_events.Add(new Event { type = EventType.KeyDown, keyCode = p.key, character = c, screenMouse = s_mouse });
                         break;
                     case InputKind.Char:
                         KeyCode key = p.ch == '\b' ? KeyCode.Backspace : p.ch == '\n' ? KeyCode.Return : KeyCode.None;
-                        typed.Append(p.ch);
                         s_events.Add(new Event { type = EventType.KeyDown, keyCode = key, character = p.ch == '\b' ? '\0' : p.ch, screenMouse = s_mouse });
                         break;
                 }
             }
             s_queue.Clear();
-            s_inputString = typed.ToString();
         }
 
         // Once a frame after LateUpdate: runs every OnGUI callback once for each event of the frame, then one Repaint pass
@@ -170,7 +164,6 @@ namespace UnityEngine
             s_keys.Clear();
             s_buttons.Clear();
             s_scroll = 0f;
-            s_inputString = "";
         }
 
         // The character a key types: letters (lower case), digits, space, Return.

@@ -8,7 +8,6 @@ namespace UnityEngine
 
     public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
 
-    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
 
     public class GUIContent
     {
@@ -37,11 +36,9 @@ namespace UnityEngine
         public string name = "";
         public GUIStyleState normal = new GUIStyleState();
         public RectOffset border = new RectOffset();
-        public RectOffset margin = new RectOffset();
         public RectOffset padding = new RectOffset();
         public RectOffset overflow = new RectOffset();
         public int fontSize;            // 0: the default size, 12
-        public FontStyle fontStyle;
         public TextAnchor alignment;
         public bool wordWrap;
         public bool richText = true;

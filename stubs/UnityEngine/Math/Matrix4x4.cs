@@ -58,15 +58,6 @@ namespace UnityEngine
             return r;
         }
 
-        // Transforms a point with the full projective matrix (divides by w).
-        public Vector3 MultiplyPoint(Vector3 p)
-        {
-            float x = m00 * p.x + m01 * p.y + m02 * p.z + m03;
-            float y = m10 * p.x + m11 * p.y + m12 * p.z + m13;
-            float z = m20 * p.x + m21 * p.y + m22 * p.z + m23;
-            float w = 1f / (m30 * p.x + m31 * p.y + m32 * p.z + m33);
-            return new Vector3(x * w, y * w, z * w);
-        }
 
         // Transforms a point by the affine part only (rotation, scale, translation).
         public Vector3 MultiplyPoint3x4(Vector3 p) => new Vector3(
