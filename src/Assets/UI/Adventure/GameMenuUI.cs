@@ -145,7 +145,7 @@ public class GameMenuUI : UIDialog
         for (int i = 0; i < (this.Buttons.Length - 1); i++)
         {
             GameUI.ButtonOptions disabled = GameUI.ButtonOptions.Normal;
-            if ("Save" == this.Buttons[i].Name)
+            if ("Save" == this.Buttons[i].Name || "Load" == this.Buttons[i].Name)
             {
                 disabled = this.SaveLoadEnabled ? disabled : GameUI.ButtonOptions.Disabled;
             }
@@ -155,6 +155,7 @@ public class GameMenuUI : UIDialog
                 {
                     case "Keyboard":
                         UIManager.ShowDialog(this.KeyboardConfig);
+                        GameUI.EndGroup();
                         return;
 
                     case "Save":
@@ -194,8 +195,11 @@ public class GameMenuUI : UIDialog
     {
         string str = "http://bugs.example/bugs.php?";
         str = str + "version=" + GoogleAnalytics.Instance.AppVersion;
-        str = str + "&world=" + Game.World.GenerationSettings.Id;
-        str = str + "&worldSize=" + Game.World.GenerationSettings.WorldSize;
+        if (null != Game.World)
+        {
+            str = str + "&world=" + Game.World.GenerationSettings.Id;
+            str = str + "&worldSize=" + Game.World.GenerationSettings.WorldSize;
+        }
         if (Game.CurrentMode == GameMode.Adventure)
         {
             Dungeon component = GameObject.Find("Dungeon").GetComponent<Dungeon>();
