@@ -52,6 +52,7 @@ public static class Scenes
 		});
 		Add<SteamManager>(flow);
 		Add<SteamStats>(flow);
+		Add<TutorialManager>(flow);
 		Add<WorldDB>(flow);
 		flow.SetActive(true);
 
@@ -86,7 +87,7 @@ public static class Scenes
 		ui.SetActive(true);
 	}
 
-	/// What every scene holds: its camera, GameUI, message log, tool tips and tutorial.
+	/// What every scene holds: its camera, GameUI, message log and tool tips.
 	static void Common()
 	{
 		UnityEngine.Object.Instantiate(Load<Camera>("Cameras/MainMenu"));
@@ -95,7 +96,6 @@ public static class Scenes
 		var log = Make("MessageLog", null);
 		Add<MessageLog>(log, m => { m.Lifetime = 5; m.Position = new Vector2(44, 12); m.LineHeight = 12; m.LineSpacing = 12; });
 		Add<ToolTipUI>(log);
-		Add<TutorialManager>(log);
 		log.SetActive(true);
 	}
 
