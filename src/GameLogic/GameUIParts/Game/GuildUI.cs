@@ -102,7 +102,7 @@ public class GuildUI : BuildingDialogUI
 
 			if (m_mode == UIMode.Default)
 			{
-				if (GameUI.DrawProfile(hero, x, y, IsPartyEditable ? GameUI.ProfileButtonMode.Normal : GameUI.ProfileButtonMode.None))
+				if (GameUI.DrawProfile(hero, x, y, IsPartyEditable ? GameUI.ProfileButtonMode.Both : GameUI.ProfileButtonMode.None))
 				{
 					m_mode = UIMode.ModifyParty;
 					m_selectedPartyIndex = i;
@@ -117,7 +117,7 @@ public class GuildUI : BuildingDialogUI
 						"Move";
 				}
 
-				if (GameUI.DrawProfile(hero, x, y, IsPartyEditable ? GameUI.ProfileButtonMode.Normal : GameUI.ProfileButtonMode.None))
+				if (GameUI.DrawProfile(hero, x, y, IsPartyEditable ? GameUI.ProfileButtonMode.Both : GameUI.ProfileButtonMode.None))
 				{
 					if (m_selectedPartyIndex != -1)
 					{
