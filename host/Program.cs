@@ -31,6 +31,7 @@ public static class Player
 	public static void Start(string dataFolder)
 	{
 		Application.persistentDataPath = dataFolder;
+		Application.dataPath = Path.Combine(AppContext.BaseDirectory, "Game_Data");
 		Screen.SetResolution(320, 240, false);
 		Scenes.Register();
 		PlayerLoop.LoadScene("MainMenu");

@@ -121,6 +121,14 @@ public static class Scenes
 			child.transform.SetParent(menu.transform, false);
 		}
 		menu.SetActive(true);
+
+		var updater = Make("GameUpdater", null);
+		Add<GameUpdater>(updater, u =>
+		{
+			u.VersionUpdateDialog = Load<UIDialog>("UI/AdventureDialogUI");
+			u.VersionURL = Environment.GetEnvironmentVariable("GAME_PATCH_URL") ?? "http://127.0.0.1:8000/";
+		});
+		updater.SetActive(true);
 	}
 
 	/// The intro, credits and extro scenes: an IntroAnimationPlayer reading its script.

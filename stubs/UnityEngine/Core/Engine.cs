@@ -16,7 +16,8 @@ namespace UnityEngine
 			get { return s_persistent ?? Path.Combine(Path.GetTempPath(), "unity-standin"); }
 			set { s_persistent = value; PlayerPrefs.Reload(); }
 		}
-		public static string dataPath { get { return persistentDataPath; } }
+		/// The game's data folder beside the player; the host sets it.
+		public static string dataPath { get; set; }
 		public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
 		public static NetworkReachability internetReachability { get { return NetworkReachability.NotReachable; } }
 		public static bool QuitRequested { get; internal set; }

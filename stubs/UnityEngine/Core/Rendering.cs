@@ -175,7 +175,7 @@ namespace UnityEngine
 		public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float distance, int layerMask) { return new RaycastHit[0]; }
 	}
 
-	/// A real HTTP request made with the framework's client.
+	/// A real HTTP request made with the framework's client; the fixed-step player waits for it when first asked whether it is done, so that runs repeat.
 	public class WWW : IDisposable
 	{
 		static readonly HttpClient s_client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
@@ -199,7 +199,7 @@ namespace UnityEngine
 			catch (Exception e) { error = e.Message; }
 		}
 		public string url { get; private set; }
-		public bool isDone { get { return m_task.IsCompleted; } }
+		public bool isDone { get { m_task.Wait(); return true; } }
 		public float progress { get { return isDone ? 1 : 0; } }
 		public string error { get; private set; }
 		public byte[] bytes { get; private set; } = new byte[0];
