@@ -900,6 +900,8 @@ public class BattleManager : MonoBehaviour
 		hud.CanPlayerSelect -= PlayerTargetSelector;
 		hud.OnSelectionCancel -= PlayerTargetCancel;
 		MessageLog.ClearStatus();
+		if (m_selectedSkill is UseItemSkill)
+			Game.Inventory.Add(((UseItemSkill)m_selectedSkill).Item);
 		m_selectedSkill = null;
         m_selectedTargets = null;
 		Phase = BattlePhases.ChooseAction;

@@ -16,7 +16,9 @@ public class PartyInventory : ItemList, IEnumerable<Item>
 	public void Add(Item item)
 	{
 		Item stack = item.Stackable ? Items.Find(i => i.Stackable && i.BaseName == item.BaseName) : null;
-		if (stack != null)
+		if (stack == item) // a copy that Remove took out of this entry comes back
+			stack.StackCount++;
+		else if (stack != null)
 			stack.StackCount += item.StackCount + 1;
 		else
 			Items.Add(item);
