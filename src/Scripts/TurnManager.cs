@@ -741,7 +741,7 @@ public class TurnManager : MonoBehaviour
                             if (MyRandom.Value < 0.1f)
                                 value += 1;
 
-                            ItemGenerator.GenerateRandomItem(level, value);
+                            items.Add(ItemGenerator.GenerateRandomItem(level, value));
                         }
 
                         foreach (var source in mob.MonsterClass.DroppableItems)
