@@ -91,8 +91,9 @@ public class EndTests
 		var party = Game.World.Parties[0];
 		var cave = Game.World.Objects.OfType<DungeonWorldObject>().Single(d => d.Name == "Tutorial Cave");
 		party.Position = cave.Position;
-		cave.BeginInteraction(party);
-		HostSession.Do("frames 2", "click icons:ok", "frames 5", "click icons:ok", "frames 5");
+		HostSession.Do("frames 2");
+		string tile = AdventureTests.Tile(HostSession.Screen(), "WorldTiles:party_0");
+		HostSession.Do(tile, "frames 2", tile, "frames 2", "click icons:ok", "frames 5", "click icons:ok", "frames 5");
 		Assert.Equal(GameMode.Adventure, Game.CurrentMode);
 
 		foreach (var hero in party.Party.ActiveMembers) hero.Damage(10000, DamageTypes.Neutral);

@@ -90,6 +90,7 @@ public class WorldUI : MonoBehaviour
 
 	public void PartyDestroyed()
 	{
+		m_selectedObject.EndInteraction();
 		Mode = UIMode.Default;
 	}
 
