@@ -426,7 +426,7 @@ public class WorldUI : MonoBehaviour
 
 					if(m_autoNextTurn)
 					{
-						Game.Stats.Write();
+						Game.UniverseStats.Write();
 						SaveLoadXml.AutoSaveGame(FlowController.Instance.SaveSlot);
 						Game.World.NextTurn();
 						m_autoNextTurn = false;
