@@ -210,7 +210,7 @@ public class Game {
 				SteamStats.UnlockAchievement(SteamStats.Achievement.TownLizard);
 				break;
 			case "Artificers Outpost":
-				SteamStats.UnlockAchievement(SteamStats.Achievement.TownLizard);
+				SteamStats.UnlockAchievement(SteamStats.Achievement.TownArtificer);
 				break;
 		}
 	}
