@@ -1,0 +1,68 @@
+using System.Globalization;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[Collection("Host")]
+public class BattleEndTests
+{
+	/// From a new game, the party into the Tutorial Cave and on to its first battle (as AdventureTests walks it), at the party's first choice.
+	static void ToFirstBattle()
+	{
+		MyRandom.Seed = 0;
+		HostSession.Start();
+		HostSession.Do(HostSession.NewGame);
+		string world = HostSession.Screen();
+		string party = AdventureTests.Tile(world, "WorldTiles:party_0");
+		string[] xy = party.Split(' ');
+		string cave = AdventureTests.Tile(world, "WorldTiles:dungeon", float.Parse(xy[1], CultureInfo.InvariantCulture), float.Parse(xy[2], CultureInfo.InvariantCulture));
+		HostSession.Do(party, "frames 2", cave, "frames 2", cave, "frames 60");
+		HostSession.Do(AdventureTests.Tile(HostSession.Screen(), "WorldTiles:party_0"), "frames 3", "click icons:ok", "frames 5", "click icons:ok", "frames 5");
+		AdventureTests.Turns("QWQWQWEWWE");
+		for (int i = 0; i < 10 && TurnManager.Instance.Mode != TurnManager.TurnModes.Battle; i++) AdventureTests.Turns("_");
+		HostSession.Do("frames 20");
+		Assert.Contains("icons:item", HostSession.Screen());
+	}
+
+	[Fact]
+	public void AnItemWhoseTargetIsCancelledStaysInThePack()
+	{
+		ToFirstBattle();
+		HostSession.Do("click icons:item", "frames 3", "click Healing Vial (3)", "frames 3", "click Healing Vial (3)", "frames 3");
+		Assert.Contains("icons:cancel", HostSession.Screen());
+		HostSession.Do("click icons:cancel", "frames 3", "click icons:item", "frames 3");
+		Assert.Contains("Healing Vial (3)", HostSession.Screen());
+	}
+
+	[Fact]
+	public void AMonstersRandomDropIsListedAndKept()
+	{
+		ToFirstBattle();
+		MyRandom.Seed = 9; // a seed under which a goblin drops a random Long Sword
+		for (int i = 0; i < 100 && TurnManager.Instance.Mode == TurnManager.TurnModes.Battle; i++)
+			if (Player.Command("click icons:attack", TextWriter.Null) == null) HostSession.Do("frames 20"); else HostSession.Do("frames 5");
+		string victory = HostSession.Screen();
+		Assert.Contains("Victory!", victory);
+		HostSession.Do("click icons:ok", "frames 5");
+		Assert.Contains(Game.Inventory.Items, item => item.Name == "Long Sword");
+		Assert.Contains("Long Sword", victory);
+	}
+
+	static int SecondsPlayed() => PlayerPrefs.GetInt("MinutesPlayed") * 60 + PlayerPrefs.GetInt("SecondsPlayed");
+
+	[Fact]
+	public void LifetimeStatsGrowAcrossTwoGamesInTheSameFolder()
+	{
+		HostSession.Start();
+		HostSession.Do(HostSession.NewGame);
+		HostSession.Do("click icons:wait", "frames 5");
+		int first = SecondsPlayed();
+		Assert.True(first > 0);
+
+		PlayerLoop.Reset();
+		Player.Start(Path.Combine(Directory.GetCurrentDirectory(), "data"));
+		HostSession.Do(HostSession.NewGame);
+		HostSession.Do("click icons:wait", "frames 5");
+		Assert.True(SecondsPlayed() > first + 10);
+	}
+}
