@@ -8,13 +8,13 @@ public class HeroTests
 {
 	static Character FirstHero() { return (Character)Game.World.Parties[0].Party.Members[0]; }
 
-	/// A new game's world map, then the town, an Alchemist built on a lot, and its tabs.
-	static void AtTheAlchemist()
+	/// A new game's world map, then the town, a Temple built on a lot, and its tabs.
+	static void AtTheTemple()
 	{
 		HostSession.Start();
 		HostSession.Do(HostSession.NewGame);
 		HostSession.Do("click WorldTiles:town_0", "frames 3", "click icons:ok", "frames 2", "click EmptyLot(Clone)", "frames 2",
-			"click WorldTiles:store", "frames 2", "click Alchemist(Clone)", "frames 2");
+			"click icons:left", "click icons:left", "click WorldTiles:temple", "frames 2", "click Temple(Clone)", "frames 2");
 	}
 
 	static Character Hero(string className, int level)
@@ -84,13 +84,13 @@ public class HeroTests
 	}
 
 	[Fact]
-	public void AFighterOfLevelFiveIsKnightedAtTheStoreForItsPrice()
+	public void AFighterOfLevelFiveIsKnightedAtTheTempleForItsPrice()
 	{
-		AtTheAlchemist();
+		AtTheTemple();
 		Character hero = FirstHero();
 		for (int i = 1; i < 5; i++) hero.LevelUp(null);
 
-		HostSession.Do("click icons:promote", "frames 2");
+		HostSession.Do("click icons:attack", "frames 1", "click icons:promote", "frames 2"); // the tab lists its heroes when selected
 		string tab = HostSession.Screen();
 		Assert.Contains("knighted here for 500 gold", tab);
 		Assert.Single(Regex.Matches(tab, "portraits:BG_Fighter"));
@@ -99,14 +99,14 @@ public class HeroTests
 		Assert.Equal("Knight", hero.Class.name);
 		Assert.Equal(1, hero.Level);
 		Assert.Contains(hero.Skills, s => s.name == "Riposte");
-		Assert.Equal(1100, Game.World.Resources.Gold);
+		Assert.Equal(700, Game.World.Resources.Gold);
 		Assert.DoesNotContain("portraits:BG_", HostSession.Screen());
 	}
 
 	[Fact]
 	public void AHeroSentToTheArenaFightsAloneAndComesBackWithItsFirstRank()
 	{
-		AtTheAlchemist();
+		AtTheTemple();
 		Character hero = FirstHero();
 		HostSession.Do("click icons:attack", "frames 2", "click 70 144", "frames 5");
 		Assert.Equal(GameMode.Adventure, Game.CurrentMode);
@@ -117,7 +117,7 @@ public class HeroTests
 		HostSession.Do("frames 20");
 		Assert.Equal(GameMode.Town, Game.CurrentMode);
 		Assert.Contains(hero.Skills, s => s.name == "Arena Victor");
-		Assert.Equal(1500, Game.World.Resources.Gold);
+		Assert.Equal(1100, Game.World.Resources.Gold);
 	}
 
 	[Fact]

@@ -33,15 +33,15 @@ public class TownTests
 		Assert.Equal(5, Count(town, "Sprite EmptyLot(Clone)"));
 		Assert.Contains("1600", town);
 
-		HostSession.Do("click Alchemist(Clone)", "frames 2", "click Short Sword", "frames 1", "click Short Sword", "frames 1");
-		Assert.Contains("1550", HostSession.Screen());
-		Assert.Contains(Game.Inventory.Items, i => i.Name == "Short Sword");
+		HostSession.Do("click Alchemist(Clone)", "frames 2", "click Magic Vial", "frames 1", "click Magic Vial", "frames 1");
+		Assert.Contains("1570", HostSession.Screen());
+		Assert.Contains("Magic Vial (4)", HostSession.Screen());
 
 		HostSession.Do("click icons:ok", "frames 2", "click icons:world", "frames 2");
 		string world = HostSession.Screen();
 		Assert.Equal(GameMode.World, Game.CurrentMode);
 		Assert.Contains("Day 1", world);
-		Assert.Contains("1550", world);
+		Assert.Contains("1570", world);
 		Assert.DoesNotContain("Sprite Alchemist(Clone)", world);
 	}
 
