@@ -175,6 +175,7 @@ public class CapturableTown : Town
                         townHall.SelectHeroes();
                     }
                 }
+                m_state = QuestState.Idle;
             }
 
             Owned = true;
