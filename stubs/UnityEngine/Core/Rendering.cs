@@ -1,4 +1,4 @@
-// Stand-in for Unity's rendering, audio, animation, physics and web types: they keep the values the game sets and draw or play nothing.
+// Stand-in for Unity's rendering, audio, animation, physics and web types: they keep the values the game sets and draw or play nothing; rays meet box colliders.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -128,17 +128,25 @@ namespace UnityEngine
 	{
 		public float length { get; set; } = 1;
 	}
-	/// Keeps the name of the clip it was last told to play; nothing moves.
+	/// Keeps the name of the clip it was last told to play; plays it for the clip's length of game time only when it holds
+	/// that clip (Unity plays no state it lacks); nothing moves.
 	public class Animation : Behaviour, IEnumerable
 	{
+		float m_end;
 		public AnimationClip clip { get; set; }
 		public string current { get; private set; }
-		public bool isPlaying { get { return current != null; } }
-		public bool Play() { current = clip?.name; return clip != null; }
-		public bool Play(string animation) { current = animation; return true; }
-		public void CrossFade(string animation) { current = animation; }
-		public void CrossFade(string animation, float fadeLength) { current = animation; }
-		public void Stop() { current = null; }
+		public bool isPlaying { get { return Time.time < m_end; } }
+		public bool Play() { return clip != null && Play(clip.name); }
+		public bool Play(string animation)
+		{
+			current = animation;
+			bool held = clip != null && clip.name == animation;
+			m_end = held ? Time.time + clip.length : 0;
+			return held;
+		}
+		public void CrossFade(string animation) { Play(animation); }
+		public void CrossFade(string animation, float fadeLength) { Play(animation); }
+		public void Stop() { current = null; m_end = 0; }
 		public IEnumerator GetEnumerator() { yield break; }
 	}
 	public class Animator : Behaviour
@@ -160,19 +168,54 @@ namespace UnityEngine
 	}
 	public class BoxCollider : Collider
 	{
-		public Vector3 center { get; set; }
-		public Vector3 size { get; set; } = Vector3.one;
+		[SerializeField] Vector3 m_center, m_size = Vector3.one;
+		public Vector3 center { get { return m_center; } set { m_center = value; } }
+		public Vector3 size { get { return m_size; } set { m_size = value; } }
 	}
 	public class MeshCollider : Collider {}
 
-	/// No colliders are simulated: rays hit nothing.
+	/// Rays against the enabled BoxColliders of active objects in the layer mask, the nearest hit first;
+	/// as in Unity, a box that holds the ray's start is not hit.
 	public static class Physics
 	{
-		public static bool Raycast(Ray ray, out RaycastHit hit, float distance) { hit = default(RaycastHit); return false; }
-		public static bool Raycast(Ray ray, out RaycastHit hit, float distance, int layerMask) { hit = default(RaycastHit); return false; }
-		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float distance, int layerMask) { hit = default(RaycastHit); return false; }
-		public static RaycastHit[] RaycastAll(Ray ray, float distance, int layerMask) { return new RaycastHit[0]; }
-		public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float distance, int layerMask) { return new RaycastHit[0]; }
+		public static bool Raycast(Ray ray, out RaycastHit hit, float distance) { return Raycast(ray, out hit, distance, ~(1 << 2)); } // all layers but Ignore Raycast
+		public static bool Raycast(Ray ray, out RaycastHit hit, float distance, int layerMask)
+		{
+			RaycastHit[] hits = RaycastAll(ray, distance, layerMask);
+			hit = hits.Length > 0 ? hits[0] : default(RaycastHit);
+			return hits.Length > 0;
+		}
+		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float distance, int layerMask) { return Raycast(new Ray(origin, direction), out hit, distance, layerMask); }
+		public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float distance, int layerMask) { return RaycastAll(new Ray(origin, direction), distance, layerMask); }
+		public static RaycastHit[] RaycastAll(Ray ray, float distance, int layerMask)
+		{
+			var hits = new List<RaycastHit>();
+			foreach (BoxCollider box in Object.FindObjectsOfType<BoxCollider>())
+			{
+				if (!box.enabled || (layerMask & (1 << box.gameObject.layer)) == 0) continue;
+				// The ray in the box's local space, where the box spans center +- size / 2; distances along it stay world distances.
+				Matrix4x4 toLocal = box.transform.localToWorldMatrix.inverse;
+				Vector3 o = toLocal.MultiplyPoint3x4(ray.origin), d = toLocal.MultiplyPoint3x4(ray.origin + ray.direction) - o;
+				float[] from = { o.x - box.center.x, o.y - box.center.y, o.z - box.center.z }, dir = { d.x, d.y, d.z };
+				float[] half = { box.size.x / 2, box.size.y / 2, box.size.z / 2 };
+				float near = float.NegativeInfinity, far = float.PositiveInfinity;
+				for (int i = 0; i < 3; i++)
+				{
+					if (Mathf.Abs(dir[i]) < 1e-6f)
+					{
+						if (Mathf.Abs(from[i]) > half[i]) far = float.NegativeInfinity;
+						continue;
+					}
+					float t1 = (-half[i] - from[i]) / dir[i], t2 = (half[i] - from[i]) / dir[i];
+					near = Mathf.Max(near, Mathf.Min(t1, t2));
+					far = Mathf.Min(far, Mathf.Max(t1, t2));
+				}
+				if (near > 0 && near <= far && near <= distance)
+					hits.Add(new RaycastHit { collider = box, point = ray.origin + ray.direction * near, distance = near });
+			}
+			hits.Sort((a, b) => a.distance.CompareTo(b.distance));
+			return hits.ToArray();
+		}
 	}
 
 	/// A real HTTP request made with the framework's client.
