@@ -54,7 +54,7 @@ public static class Player
 				return Click(x, y);
 			var target = GUIFrame.LastFrame.LastOrDefault(e => OnScreen(e) && (AtlasEntry(e) ?? e.Text) == rest);
 			if (target != null) return Click(target.Rect.center.x, target.Rect.center.y);
-			var sprite = Visible().FirstOrDefault(r => r.gameObject.name == rest);
+			var sprite = Visible().Where(r => r.gameObject.name == rest).OrderBy(r => FromView(r.transform.position)).FirstOrDefault();
 			if (sprite == null) return "Nothing drawn with the text '" + rest + "'";
 			ClickObject(sprite.transform);
 			return null;
@@ -104,6 +104,16 @@ public static class Player
 		var entry = Resources.LoadAll<TextureAtlas>("Atlases").Where(a => a.Texture != null && a.Texture.name == e.Text)
 			.SelectMany(a => a.Entries).FirstOrDefault(x => x.UvRect == e.TexCoords);
 		return entry == null ? null : e.Text + ":" + entry.Name;
+	}
+
+	/// Where a point stands from the main camera's view, as a player sees what is in front: its distance off the view's centre line (to a hundredth), then its depth.
+	static (double, float) FromView(Vector3 p)
+	{
+		Camera cam = Camera.main;
+		if (cam == null) return (0, 0);
+		Vector3 offset = p - cam.transform.position, forward = cam.transform.forward;
+		float depth = Vector3.Dot(offset, forward);
+		return (Math.Round((offset - forward * depth).magnitude, 2), depth);
 	}
 
 	static Renderer[] Visible()
