@@ -11,7 +11,7 @@ using Xunit;
 public class AdventureTests
 {
 	/// The centre of the map tile under the world-map picture (a 32x32 icon standing on a 32x16 tile) nearest to a point.
-	static string Tile(string screen, string picture, float nearX = 160, float nearY = 120)
+	internal static string Tile(string screen, string picture, float nearX = 160, float nearY = 120)
 	{
 		var tiles = Regex.Matches(screen, @"Texture \((-?\d+),(-?\d+),32,32\) " + picture + "\n")
 			.Select(m => (x: float.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture) + 16, y: float.Parse(m.Groups[2].Value, CultureInfo.InvariantCulture) + 24));
@@ -19,9 +19,9 @@ public class AdventureTests
 		return string.Format(CultureInfo.InvariantCulture, "click {0} {1}", tile.x, tile.y);
 	}
 
-	static void Turns(string keys)
+	internal static void Turns(string keys)
 	{
-		foreach (char key in keys) HostSession.Do("key " + (key == '_' ? "Space" : key.ToString()), "frames 30");
+		foreach (char key in keys) HostSession.Do(key == 'D' ? "click Door" : key == 'S' ? "click Wall Switch" : "key " + (key == '_' ? "Space" : key.ToString()), "frames 30");
 	}
 
 	[Fact]
@@ -49,16 +49,16 @@ public class AdventureTests
 		HostSession.Do("click icons:ok", "frames 5");
 		Assert.Contains("icons:up", HostSession.Screen());
 
-		// Through open sides only: north, then west onto the teleporter, the entrance room's only way on; then round to face north.
+		// Through open sides and doors (D clicks the door in front, S the wall switch): the entrance room's switches of the
+		// locked doors east and north, west through a door, north through the unlocked one, then east onto the teleporter.
 		var player = Dungeon.Instance.GetActivePlayer().GetComponent<GridTransform>();
 		Point start = player.Position;
-		Turns("QWQW");
+		Turns("WSEWQSQQWDWWEWWEW");
 		Assert.Equal(new Point(6, 4), player.Position);
-		Turns("QWEWWE");
-		Assert.Equal(new Point(4, 3), player.Position);
-		Assert.Equal(GridDirection.North, player.Direction);
+		Turns("WW");
+		Assert.Equal(new Point(8, 4), player.Position);
 
-		// Waiting lets the monsters wander; the one that comes to face the party starts a battle.
+		// East through the unlocked door, before a monster that faces the party: a battle (or one wanders up while the party waits).
 		for (int i = 0; i < 10 && TurnManager.Instance.Mode != TurnManager.TurnModes.Battle; i++) Turns("_");
 		Assert.Equal(TurnManager.TurnModes.Battle, TurnManager.Instance.Mode);
 		string battle = HostSession.Screen();
@@ -74,9 +74,9 @@ public class AdventureTests
 		Assert.All(Game.World.Parties[0].Party.LivingMembers, c => Assert.True(c.XP > 0));
 
 		// Back by the teleporter to the entrance door, facing it, and out.
-		Turns("EWWQW");
+		Turns("QWW");
 		Assert.Equal(new Point(1, 2), player.Position);
-		Turns("EWEWE");
+		Turns("WQWWQWWQWQ");
 		Assert.Equal(start, player.Position);
 		HostSession.Do("click Entrance", "frames 3");
 		Assert.Contains("Do you wish to leave?", HostSession.Screen());
