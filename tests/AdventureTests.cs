@@ -21,7 +21,7 @@ public class AdventureTests
 
 	internal static void Turns(string keys)
 	{
-		foreach (char key in keys) HostSession.Do("key " + (key == '_' ? "Space" : key.ToString()), "frames 30");
+		foreach (char key in keys) HostSession.Do(key == 'D' ? "click Door" : key == 'S' ? "click Wall Switch" : "key " + (key == '_' ? "Space" : key.ToString()), "frames 30");
 	}
 
 	[Fact]
@@ -49,16 +49,16 @@ public class AdventureTests
 		HostSession.Do("click icons:ok", "frames 5");
 		Assert.Contains("icons:up", HostSession.Screen());
 
-		// Through open sides only: north, then west onto the teleporter, the entrance room's only way on; then round to face north.
+		// Through open sides and doors (D clicks the door in front, S the wall switch): the entrance room's switches of the
+		// locked doors east and north, west through a door, north through the unlocked one, then east onto the teleporter.
 		var player = Dungeon.Instance.GetActivePlayer().GetComponent<GridTransform>();
 		Point start = player.Position;
-		Turns("QWQW");
+		Turns("WSEWQSQQWDWWEWWEW");
 		Assert.Equal(new Point(6, 4), player.Position);
-		Turns("QWEWWE");
-		Assert.Equal(new Point(4, 3), player.Position);
-		Assert.Equal(GridDirection.North, player.Direction);
+		Turns("WW");
+		Assert.Equal(new Point(8, 4), player.Position);
 
-		// Waiting lets the monsters wander; the one that comes to face the party starts a battle.
+		// East through the unlocked door, before a monster that faces the party: a battle (or one wanders up while the party waits).
 		for (int i = 0; i < 10 && TurnManager.Instance.Mode != TurnManager.TurnModes.Battle; i++) Turns("_");
 		Assert.Equal(TurnManager.TurnModes.Battle, TurnManager.Instance.Mode);
 		string battle = HostSession.Screen();
@@ -74,9 +74,9 @@ public class AdventureTests
 		Assert.All(Game.World.Parties[0].Party.LivingMembers, c => Assert.True(c.XP > 0));
 
 		// Back by the teleporter to the entrance door, facing it, and out.
-		Turns("EWWQW");
+		Turns("QWW");
 		Assert.Equal(new Point(1, 2), player.Position);
-		Turns("EWEWE");
+		Turns("WQWWQWWQWQ");
 		Assert.Equal(start, player.Position);
 		HostSession.Do("click Entrance", "frames 3");
 		Assert.Contains("Do you wish to leave?", HostSession.Screen());
