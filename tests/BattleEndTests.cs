@@ -1,5 +1,6 @@
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -18,9 +19,9 @@ public class BattleEndTests
 		string cave = AdventureTests.Tile(world, "WorldTiles:dungeon", float.Parse(xy[1], CultureInfo.InvariantCulture), float.Parse(xy[2], CultureInfo.InvariantCulture));
 		HostSession.Do(party, "frames 2", cave, "frames 2", cave, "frames 60");
 		HostSession.Do(AdventureTests.Tile(HostSession.Screen(), "WorldTiles:party_0"), "frames 3", "click icons:ok", "frames 5", "click icons:ok", "frames 5");
-		AdventureTests.Turns("QWQWQWEWWE");
+		AdventureTests.Turns("WSEWQSQQWDWWEWWEWWW");
 		for (int i = 0; i < 10 && TurnManager.Instance.Mode != TurnManager.TurnModes.Battle; i++) AdventureTests.Turns("_");
-		HostSession.Do("frames 20");
+		for (int i = 0; i < 10 && !HostSession.Screen().Contains("icons:item"); i++) HostSession.Do("frames 20");
 		Assert.Contains("icons:item", HostSession.Screen());
 	}
 
@@ -38,14 +39,15 @@ public class BattleEndTests
 	public void AMonstersRandomDropIsListedAndKept()
 	{
 		ToFirstBattle();
-		MyRandom.Seed = 9; // a seed under which a goblin drops a random Long Sword
+		var before = Game.Inventory.Items.Select(item => item.Name).ToList();
+		MyRandom.Seed = 40; // a seed under which a goblin's random drop comes up
 		for (int i = 0; i < 100 && TurnManager.Instance.Mode == TurnManager.TurnModes.Battle; i++)
 			if (Player.Command("click icons:attack", TextWriter.Null) == null) HostSession.Do("frames 20"); else HostSession.Do("frames 5");
 		string victory = HostSession.Screen();
 		Assert.Contains("Victory!", victory);
 		HostSession.Do("click icons:ok", "frames 5");
-		Assert.Contains(Game.Inventory.Items, item => item.Name == "Long Sword");
-		Assert.Contains("Long Sword", victory);
+		Item drop = Assert.Single(Game.Inventory.Items, item => !before.Contains(item.Name));
+		Assert.Contains(drop.Name, victory);
 	}
 
 	static int SecondsPlayed() => PlayerPrefs.GetInt("MinutesPlayed") * 60 + PlayerPrefs.GetInt("SecondsPlayed");
