@@ -16,6 +16,7 @@ public class EndTests
 	[Fact]
 	public void TheMainQuestsStagesOpenTheCrystalTowersWhoseFallPlaysTheExtroAndCreditsBackToTheMenuAndIsRemembered()
 	{
+		MyRandom.Seed = 0;
 		HostSession.Start();
 		HostSession.Do(HostSession.NewGame);
 		var dungeons = Game.World.Objects.OfType<DungeonWorldObject>().ToList();

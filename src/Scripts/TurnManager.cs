@@ -324,8 +324,8 @@ public class TurnManager : MonoBehaviour
                     var items = m_grid.AllObjectInLayer(1024);
                     foreach (var gameObj in items)
                     {
-                        int x = (int)gameObj.transform.position.x + (int)gameObj.transform.forward.x;
-                        int z = (int)gameObj.transform.position.z + (int)gameObj.transform.forward.z;
+                        int x = (int)gameObj.transform.position.x + Mathf.RoundToInt(gameObj.transform.forward.x);
+                        int z = (int)gameObj.transform.position.z + Mathf.RoundToInt(gameObj.transform.forward.z);
                         var list = m_grid.FindObjects(  new Point(x, z), GameManager.Layers.CreatureMask);
                         if (list.Count > 0)
                         {
