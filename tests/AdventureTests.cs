@@ -11,7 +11,7 @@ using Xunit;
 public class AdventureTests
 {
 	/// The centre of the map tile under the world-map picture (a 32x32 icon standing on a 32x16 tile) nearest to a point.
-	static string Tile(string screen, string picture, float nearX = 160, float nearY = 120)
+	internal static string Tile(string screen, string picture, float nearX = 160, float nearY = 120)
 	{
 		var tiles = Regex.Matches(screen, @"Texture \((-?\d+),(-?\d+),32,32\) " + picture + "\n")
 			.Select(m => (x: float.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture) + 16, y: float.Parse(m.Groups[2].Value, CultureInfo.InvariantCulture) + 24));
