@@ -24,6 +24,21 @@ public class AdventureTests
 		foreach (char key in keys) HostSession.Do(key == 'D' ? "click Door" : key == 'S' ? "click Wall Switch" : "key " + (key == '_' ? "Space" : key.ToString()), "frames 30");
 	}
 
+	/// A new game of that seed whose party walks into the nearest dungeon, the Tutorial Cave; its party at the entrance.
+	internal static GridTransform EnterTheCave(int seed)
+	{
+		MyRandom.Seed = seed;
+		HostSession.Start();
+		HostSession.Do(HostSession.NewGame);
+		string world = HostSession.Screen();
+		string party = Tile(world, "WorldTiles:party_0");
+		string[] xy = party.Split(' ');
+		string cave = Tile(world, "WorldTiles:dungeon", float.Parse(xy[1], CultureInfo.InvariantCulture), float.Parse(xy[2], CultureInfo.InvariantCulture));
+		HostSession.Do(party, "frames 2", cave, "frames 2", cave, "frames 60");
+		HostSession.Do(Tile(HostSession.Screen(), "WorldTiles:party_0"), "frames 3", "click icons:ok", "frames 5", "click icons:ok", "frames 5");
+		return Dungeon.Instance.GetActivePlayer().GetComponent<GridTransform>();
+	}
+
 	[Fact]
 	public void ANewPartyWalksToTheCaveFightsItsFirstBattleAndReturnsToTheWorld()
 	{

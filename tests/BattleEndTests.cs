@@ -1,4 +1,3 @@
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -10,15 +9,7 @@ public class BattleEndTests
 	/// From a new game, the party into the Tutorial Cave and on to its first battle (as AdventureTests walks it), at the party's first choice.
 	static void ToFirstBattle()
 	{
-		MyRandom.Seed = 0;
-		HostSession.Start();
-		HostSession.Do(HostSession.NewGame);
-		string world = HostSession.Screen();
-		string party = AdventureTests.Tile(world, "WorldTiles:party_0");
-		string[] xy = party.Split(' ');
-		string cave = AdventureTests.Tile(world, "WorldTiles:dungeon", float.Parse(xy[1], CultureInfo.InvariantCulture), float.Parse(xy[2], CultureInfo.InvariantCulture));
-		HostSession.Do(party, "frames 2", cave, "frames 2", cave, "frames 60");
-		HostSession.Do(AdventureTests.Tile(HostSession.Screen(), "WorldTiles:party_0"), "frames 3", "click icons:ok", "frames 5", "click icons:ok", "frames 5");
+		AdventureTests.EnterTheCave(0);
 		AdventureTests.Turns("WSEWQSQQWDWWEWWEWWW");
 		for (int i = 0; i < 10 && TurnManager.Instance.Mode != TurnManager.TurnModes.Battle; i++) AdventureTests.Turns("_");
 		for (int i = 0; i < 10 && !HostSession.Screen().Contains("icons:item"); i++) HostSession.Do("frames 20");

@@ -1,4 +1,3 @@
-using System.Globalization;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -6,18 +5,10 @@ using Xunit;
 [Collection("Host")]
 public class DungeonWallTests
 {
-	/// A new game's party in the Tutorial Cave of the seeded world (as AdventureTests), at its entrance (2,1) facing east.
+	/// The party in the Tutorial Cave of the seeded world (as AdventureTests), at its entrance (2,1) facing east.
 	static GridTransform EnterCave()
 	{
-		MyRandom.Seed = 0;
-		HostSession.Start();
-		HostSession.Do(HostSession.NewGame);
-		string world = HostSession.Screen();
-		string[] party = AdventureTests.Tile(world, "WorldTiles:party_0").Split(' ');
-		string cave = AdventureTests.Tile(world, "WorldTiles:dungeon", float.Parse(party[1], CultureInfo.InvariantCulture), float.Parse(party[2], CultureInfo.InvariantCulture));
-		HostSession.Do(string.Join(" ", party), "frames 2", cave, "frames 2", cave, "frames 60");
-		HostSession.Do(AdventureTests.Tile(HostSession.Screen(), "WorldTiles:party_0"), "frames 3", "click icons:ok", "frames 5", "click icons:ok", "frames 5");
-		var player = Dungeon.Instance.GetActivePlayer().GetComponent<GridTransform>();
+		var player = AdventureTests.EnterTheCave(0);
 		Assert.Equal(new Point(2, 1), player.Position);
 		return player;
 	}
