@@ -29,4 +29,16 @@ public class DungeonPlayTests
 		Assert.Equal(TurnManager.TurnModes.Battle, TurnManager.Instance.Mode);
 		Assert.Matches(@"\(1\) : HP \d+/\d+", HostSession.Screen());
 	}
+
+	[Fact]
+	public void ASummonTrapInADeadEndWithThePartyBehindSummonsTwoStepsAway()
+	{
+		var player = AdventureTests.EnterTheCave(1); // the entrance a dead end, open to the west only
+		Vector3 entrance = player.transform.position;
+		HostSession.Do("key W", "frames 30");
+		var trap = (Transform)Object.Instantiate(Resources.Load<Transform>("Dungeons/Prefabs/Summon Trap"), entrance, Quaternion.identity);
+		trap.parent = Dungeon.Instance.transform;
+		HostSession.Do("frames 1", "key S", "frames 30");
+		Assert.Contains("Trap Sprung, Monsters!", HostSession.Screen());
+	}
 }

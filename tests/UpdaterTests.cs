@@ -18,11 +18,7 @@ public class UpdaterTests
 		free.Start();
 		int port = ((IPEndPoint)free.LocalEndpoint).Port;
 		free.Stop();
-		string served = Directory.CreateTempSubdirectory().FullName;
-		foreach (string file in Directory.GetFiles(Path.Combine(Path.GetDirectoryName(Here()), "..", "stubs", "PatchServer")))
-			File.Copy(file, Path.Combine(served, Path.GetFileName(file)));
-		string version = Path.Combine(served, "version_linux.txt");
-		File.WriteAllText(version, File.ReadAllText(version).Replace(":8000/", ":" + port + "/"));
+		string served = Path.Combine(Path.GetDirectoryName(Here()), "..", "stubs", "PatchServer");
 		var start = new ProcessStartInfo("sh", new[] { Path.Combine(served, "serve.sh"), port.ToString() }) { RedirectStandardOutput = true };
 		start.Environment["PYTHONUNBUFFERED"] = "1";
 		using var server = Process.Start(start);

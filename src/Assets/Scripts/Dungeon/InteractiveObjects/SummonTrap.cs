@@ -92,7 +92,7 @@ public class SummonTrap : Trap
 				{
 					Point pos = Dungeon.Instance.FloorToWorld(towerIndex, floorIndex, new Point(n.X, dungeon.Height - 1 - n.Y));
 
-					if (pos != m_gridTransform.Position && m_grid.FindObjects(pos) == null)
+					if (pos != m_gridTransform.Position && m_grid.FindObjects(pos).Count == 0)
 						potentialSpawns.Add(pos);
 				}
 			}
