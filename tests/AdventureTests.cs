@@ -102,6 +102,20 @@ public class AdventureTests
 		Assert.Contains("WorldTiles:party_0", HostSession.Screen());
 	}
 
+	[Fact]
+	public void ThePartyLeavesTheCaveByItsEntranceAndEntersItAgain()
+	{
+		Point entrance = EnterTheCave(0).Position;
+		Turns("QQ"); // to face the entrance door
+		HostSession.Do("click Entrance", "frames 3", "click icons:ok", "frames 10");
+		Assert.Equal(GameMode.World, Game.CurrentMode);
+
+		HostSession.Do(Tile(HostSession.Screen(), "WorldTiles:party_0"), "frames 3", "click icons:ok", "frames 5");
+		Assert.Equal(GameMode.Adventure, Game.CurrentMode);
+		Assert.Equal(entrance, Assert.Single(Dungeon.Instance.Players).GetComponent<GridTransform>().Position);
+		Assert.Equal(Game.World.Parties[0].Party, Dungeon.Instance.GetActivePlayer().GetComponent<PartyComponent>().Party);
+	}
+
 	/// Every entrance, exit, monster, treasure, trap and teleporter of a seeded cave can be reached from the entrance,
 	/// walking through open sides and doors, taking teleporters, and opening a locked door only once its key's cell is reached.
 	[Fact]

@@ -1210,7 +1210,6 @@ public class Dungeon : MonoBehaviour
 
                     switch (sc.Type)
                     {
-                        case SpecialCellType.Archway:
                         case SpecialCellType.Entrance:
                             {
                                 CreateEntrance(0, dynamicObjects, position, sc.Orientation);
