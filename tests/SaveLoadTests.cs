@@ -98,4 +98,23 @@ public class SaveLoadTests
 		Assert.Null(loaded[0].Buffs[1]);
 		Assert.Empty(loaded[1].Buffs);
 	}
+
+	[Fact]
+	public void AHeroDismissedFromTheTownLeavesAnEmptySlotThatLoadsEmptyAndSavesAgain()
+	{
+		HostSession.Start();
+		HostSession.Do(HostSession.NewGame);
+		HostSession.Do("click WorldTiles:town_0", "frames 3", "click icons:ok", "frames 2", "click Crystal Hall(Clone)", "frames 2",
+			"click 176 192", "frames 2", "click icons:ok", "frames 2", "click Dismiss", "frames 2", "click 130 40", "frames 2",
+			"click icons:ok", "frames 2", "click icons:world", "frames 2", "click icons:wait", "frames 5");
+
+		Restart();
+		HostSession.Do("click 160 135", "frames 30", "click WorldTiles:town_0", "frames 3", "click Crystal Hall(Clone)", "frames 2");
+		Assert.Equal(new Character[] { null }, Game.World.Towns[0].Heroes);
+		HostSession.Do("click icons:ok", "frames 2", "click icons:world", "frames 2", "click icons:wait", "frames 5");
+
+		Restart();
+		HostSession.Do("click 160 135", "frames 30");
+		AssertWorld("Day 1", "1500");
+	}
 }

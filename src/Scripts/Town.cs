@@ -263,7 +263,10 @@ public class Town : WorldObject
         Owned = reader.Read<bool>();
         NumFragments = reader.Read<int>();
         BuildingList = reader.Read<BuildingListWrapper>();
-        Heroes = reader.Read<List<Character>>();
+        // One Character element a slot, read as a party's are: nil for an empty slot
+        Party heroes = new Party();
+        heroes.ReadXml(reader);
+        Heroes = heroes.Members.Cast<Character>().ToList();
         foreach (Building building in BuildingList.Buildings)
         {
             building.SetTown(this);
