@@ -765,7 +765,7 @@ public class TurnManager : MonoBehaviour
 
             foreach (var playerObj in m_battleManager.EnemyObjects)
             {
-                GameObject.Destroy(playerObj);
+                GameObject.DestroyImmediate(playerObj);
             }
         }
         else
