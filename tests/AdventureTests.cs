@@ -24,16 +24,22 @@ public class AdventureTests
 		foreach (char key in keys) HostSession.Do(key == 'D' ? "click Door" : key == 'S' ? "click Wall Switch" : "key " + (key == '_' ? "Space" : key.ToString()), "frames 30");
 	}
 
-	/// A new game of that seed whose party walks into the nearest dungeon, the Tutorial Cave; its party at the entrance.
-	internal static GridTransform EnterTheCave(int seed)
+	/// A new game begun at its world map: the clicks on the party's tile and on the nearest dungeon, the Tutorial Cave.
+	static (string party, string cave) NewGame()
 	{
-		MyRandom.Seed = seed;
 		HostSession.Start();
 		HostSession.Do(HostSession.NewGame);
 		string world = HostSession.Screen();
 		string party = Tile(world, "WorldTiles:party_0");
 		string[] xy = party.Split(' ');
-		string cave = Tile(world, "WorldTiles:dungeon", float.Parse(xy[1], CultureInfo.InvariantCulture), float.Parse(xy[2], CultureInfo.InvariantCulture));
+		return (party, Tile(world, "WorldTiles:dungeon", float.Parse(xy[1], CultureInfo.InvariantCulture), float.Parse(xy[2], CultureInfo.InvariantCulture)));
+	}
+
+	/// A new game of that seed whose party walks into the nearest dungeon, the Tutorial Cave; its party at the entrance.
+	internal static GridTransform EnterTheCave(int seed)
+	{
+		MyRandom.Seed = seed;
+		var (party, cave) = NewGame();
 		HostSession.Do(party, "frames 2", cave, "frames 2", cave, "frames 60");
 		HostSession.Do(Tile(HostSession.Screen(), "WorldTiles:party_0"), "frames 3", "click icons:ok", "frames 5", "click icons:ok", "frames 5");
 		return Dungeon.Instance.GetActivePlayer().GetComponent<GridTransform>();
@@ -43,12 +49,7 @@ public class AdventureTests
 	public void ANewPartyWalksToTheCaveFightsItsFirstBattleAndReturnsToTheWorld()
 	{
 		MyRandom.Seed = 0; // as the program starts: the clock at 0
-		HostSession.Start();
-		HostSession.Do(HostSession.NewGame);
-		string world = HostSession.Screen();
-		string party = Tile(world, "WorldTiles:party_0");
-		string[] xy = party.Split(' ');
-		string cave = Tile(world, "WorldTiles:dungeon", float.Parse(xy[1], CultureInfo.InvariantCulture), float.Parse(xy[2], CultureInfo.InvariantCulture));
+		var (party, cave) = NewGame();
 
 		HostSession.Do(party, "frames 2", cave, "frames 2");
 		Assert.Contains("Tutorial Cave\n Lv 1\n Risk: Moderate", HostSession.Screen());
