@@ -25,7 +25,7 @@ public class ButtonInfo
     {
         get
         {
-            if (null != this.Atlas)
+            if ((null != this.Atlas) && (this.AtlasEntry != -1))
             {
                 return this.Atlas;
             }
@@ -37,7 +37,7 @@ public class ButtonInfo
     {
         get
         {
-            if (null != this.Atlas)
+            if ((null != this.Atlas) && (this.AtlasEntry != -1))
             {
                 return this.Atlas.Entries[this.AtlasEntry];
             }
