@@ -10,6 +10,7 @@ public class CameraOrbiter : MonoBehaviour {
     float m_timer;
 
     void Update() {
+        m_timer += Time.deltaTime;
         var dungeon = GameObject.Find( "Dungeon" ).GetComponent<Dungeon>();
         Height = Mathf.Max( dungeon.Width, dungeon.Height );
 
