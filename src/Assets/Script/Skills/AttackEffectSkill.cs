@@ -20,7 +20,7 @@ public class AttackEffectSkill : BaseAttackSkill {
                 var result = AttackTarget( manager, skillLevel, executor, target, DamageTypes.Neutral, 1, 1, ActionHit, ActionMiss, false );
                 var effect = result == AttackResult.Hit ? EffectHit : EffectMiss;
                 if( null != effect ) {
-                    var e = new BattleEventSkill( executor, skillLevel, targets, effect );
+                    var e = new BattleEventSkill( executor, skillLevel, new List<Creature> { target }, effect );
                     manager.AddEvent( e, -1 );
                 }
             }
