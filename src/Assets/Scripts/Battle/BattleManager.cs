@@ -1428,7 +1428,10 @@ public class BattleManager : MonoBehaviour
     {
         var gm = Dungeon.Instance.GetComponent<BlockGridManager>();
         var items = gm.FindObjects(pos, GameManager.Layers.ItemMask);
-        m_backups = new Dictionary<GameObject, List<MaterialBackup>>();
+        if (null == m_backups)
+        {
+            m_backups = new Dictionary<GameObject, List<MaterialBackup>>();
+        }
         foreach (var item in items)
         {
             InteractiveObject io = item.GetComponent<InteractiveObject>();
