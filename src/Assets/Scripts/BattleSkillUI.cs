@@ -124,9 +124,9 @@ public class BattleSkillUI : BattleMenuUI<Skill>
     protected override void SelectItem(int item)
     {
         int selectedColumn = GameUIEx.GetHeaderIndex(SelectionWindow, Columns, GameUI.MousePosition);
-        HeaderColumn column = Columns[selectedColumn];
+        HeaderColumn column = (selectedColumn >= 0 && selectedColumn < Columns.Length) ? Columns[selectedColumn] : null;
 
-        if (column.Name == "Favourite")
+        if (column != null && column.Name == "Favourite")
         {
             ToggleFavorites(m_items[item]);
         }
