@@ -55,6 +55,7 @@ public class Trap : InteractiveObject
             m_timer++;
             if (m_timer >= ResetTimer)
             {
+                m_timer = 0;
                 SetState(false, false);
             }
         }
