@@ -5,7 +5,7 @@ public class StunSkill : Skill
 {
 	public Transform Action;
 
-	public int StunTime;
+	public int StunTime = 100;
 
 	public int StunTimePerLevel;
 
@@ -15,7 +15,7 @@ public class StunSkill : Skill
 	{
 		base.Execute(manager, skillLevel, executor, targets, silent);
 
-		var amount = 100 + this.StunTimePerLevel * skillLevel;
+		var amount = this.StunTime + this.StunTimePerLevel * skillLevel;
 
 		foreach (var target in targets)
 		{
