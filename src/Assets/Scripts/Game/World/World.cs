@@ -447,6 +447,18 @@ public class World
             }
         }
 
+        foreach (Town town in Towns)
+        {
+            if (town.Owned)
+            {
+                Overlay[town.Position] = (byte)OverlayTiles.Owned;
+                foreach (Point p in Overlay.Neighbours(town.Position))
+                {
+                    Overlay[p] = (byte)OverlayTiles.Owned;
+                }
+            }
+        }
+
         BuildingStables.HasPegasusStables = false;
         foreach (Town town in Towns)
         {
@@ -802,7 +814,7 @@ public class World
             {
                 if (t.Owned)
                 {
-                    count += t.Buildings.Sum(b => b is BuildingTemple ? 1 : 0);
+                    count = t.Buildings.Sum(b => b is BuildingTemple ? 1 : 0);
                     for (int i = 0; i < count; i++)
                     {
                         rate *= 0.75f;
