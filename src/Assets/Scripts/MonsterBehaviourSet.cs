@@ -15,7 +15,7 @@ public class BehaviourCondition
 
     private int MpPercent(Creature c)
     {
-        return 100 * c.Stats.HP / c.Stats.MaxHP;
+        return 100 * c.Stats.MP / c.Stats.MaxMP;
     }
 
     private int ConditionPercent(BehaviourConditionRequirement cnd)
