@@ -50,6 +50,7 @@ public class PlayerHud : MonoBehaviour
 	public ButtonInfo[] PlayerActions;
 	private PlayerInventoryHud m_inventory;
 	private List<VisualModifier> m_modifiers;
+	private bool m_gameMenuOpen;
 	
     public UIDialog LogDialog;
 	
@@ -145,7 +146,7 @@ public class PlayerHud : MonoBehaviour
 			}
 		}
         
-		TurnManager.Instance.Paused = null != m_inventory.SelectedCharacter;
+		TurnManager.Instance.Paused = null != m_inventory.SelectedCharacter || m_gameMenuOpen;
 				
 		for(int i = 0; i < Party.Members.Count; i++ ) {
 			Character c = Party.Members[i] as Character;
@@ -476,7 +477,9 @@ public class PlayerHud : MonoBehaviour
 							case "Menu":
     							UIDialog dialog = UIManager.ShowDialog(UIManager.Instance.GameMenu);
                                 TurnManager.Instance.Paused = true;
+                                m_gameMenuOpen = true;
                                 dialog.OnDone = delegate() {
+    								m_gameMenuOpen = false;
     								TurnManager.Instance.Paused = false;
     							};
 								break;
@@ -525,8 +528,8 @@ public class PlayerHud : MonoBehaviour
 								break;
 							
 							case "Right":
-    							player.ActTurn(-1);
     							player.ActMove(GridDirection.East);
+    							TurnManager.Instance.UserActed();
 								break;
 							
 							case "Up":
