@@ -215,7 +215,7 @@ public class TutorialManager : MonoBehaviour
                     
                     Rect message = GUI.skin.box.border.Remove(construction.TextRect);
                                         
-                    GameUI.Label(message.y + message.width * 0.5f, message.yMax - 16, 
+                    GameUI.Label(message.x + message.width * 0.5f, message.yMax - 16, 
                         "Build an Alchemist", TextAlignment.Center, true);
                 }
             }
