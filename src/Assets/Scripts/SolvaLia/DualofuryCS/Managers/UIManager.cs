@@ -236,7 +236,7 @@ public class UIManager : MonoBehaviour {
             GameUI.Setup();
 
             // If this is the "top level" dialog, then show the resources and party
-            if (null == CurrentDialog)
+            if (CurrentDialog == Dialogs[0])
                 GameUI.ShowWorldResources();
         }
 	}
