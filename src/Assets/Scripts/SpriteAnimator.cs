@@ -231,7 +231,7 @@ public class SpriteAnimator : MonoBehaviour
 			c = a;
 		}
 		
-		if(null != action) {		
+		if(null != a && null != b && null != c) {		
 			SpriteAnimationState state = new SpriteAnimationState() {
 				Animation = new TextureAnimationEntry[] { a, b, c },
 				Texture = Texture
