@@ -101,7 +101,7 @@ namespace UnityEngine
 		public static void DrawWireCube(Vector3 center, Vector3 size) {}
 	}
 
-	public class AudioClip : Object {}
+	public class AudioClip : Object { public float length { get; set; } }
 	public class AudioSource : Behaviour
 	{
 		public AudioClip clip { get; set; }

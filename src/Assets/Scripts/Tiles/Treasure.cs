@@ -81,7 +81,7 @@ public class Treasure : InteractiveObject
 
                 Game.TreasureFound();
 
-                Destroy(gameObject);
+                Destroy(gameObject, SoundOpened != null ? SoundOpened.length : 0f);
             }
             else
             {
