@@ -369,7 +369,7 @@ public class MapUI : MonoBehaviour {
 				GUI.color = Color.white;
 			}
 			if (m_currentPath != null) {
-				cp = new Point(cp.X, height - 1 - cp.Y);
+				cp = new Point(cp.X, height - cp.Y);
 				for (int i = 0; i < m_currentPath.Path.Count; i++) {
 					m_currentPath.Path[i] = new Point(m_currentPath.Path[i].X, height - m_currentPath.Path[i].Y);
 				}
