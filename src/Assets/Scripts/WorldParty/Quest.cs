@@ -333,7 +333,12 @@ public class MultiStageQuest : Quest {
     public override void PartyMoved(WorldParty wp, Point worldPoint) {
         Stages[CurrentStage].PartyMoved(wp, worldPoint);
         if (Stages[CurrentStage].Completed) {
-            NextStage();
+            TimedWorldQuest timed = Stages[CurrentStage] as TimedWorldQuest;
+            if (timed != null && timed.TimeLimit <= 0) {
+                Completed = true;
+            } else {
+                NextStage();
+            }
         }
     }
 
