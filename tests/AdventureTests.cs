@@ -71,10 +71,11 @@ public class AdventureTests
 		Point start = player.Position;
 		Turns("WSEWQSQQWDWWEWWEW");
 		Assert.Equal(new Point(6, 4), player.Position);
-		Turns("WW");
+		Turns("W_W");
 		Assert.Equal(new Point(8, 4), player.Position);
 
-		// East through the unlocked door, before a monster that faces the party: a battle (or one wanders up while the party waits).
+		// East through the unlocked door (a wait before it), beside a monster to the north: the party turns to face it, a battle (or one wanders up while the party waits).
+		Turns("Q");
 		for (int i = 0; i < 10 && TurnManager.Instance.Mode != TurnManager.TurnModes.Battle; i++) Turns("_");
 		Assert.Equal(TurnManager.TurnModes.Battle, TurnManager.Instance.Mode);
 		string battle = HostSession.Screen();

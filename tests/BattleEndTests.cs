@@ -10,7 +10,7 @@ public class BattleEndTests
 	static void ToFirstBattle()
 	{
 		AdventureTests.EnterTheCave(0);
-		AdventureTests.Turns("WSEWQSQQWDWWEWWEWWW");
+		AdventureTests.Turns("WSEWQSQQWDWWEWWEWW_WQ");
 		for (int i = 0; i < 10 && TurnManager.Instance.Mode != TurnManager.TurnModes.Battle; i++) AdventureTests.Turns("_");
 		for (int i = 0; i < 10 && !HostSession.Screen().Contains("icons:item"); i++) HostSession.Do("frames 20");
 		Assert.Contains("icons:item", HostSession.Screen());
@@ -31,7 +31,7 @@ public class BattleEndTests
 	{
 		ToFirstBattle();
 		var before = Game.Inventory.Items.Select(item => item.Name).ToList();
-		MyRandom.Seed = 40; // a seed under which a goblin's random drop comes up
+		MyRandom.Seed = 76; // a seed under which a goblin's random drop comes up
 		for (int i = 0; i < 100 && TurnManager.Instance.Mode == TurnManager.TurnModes.Battle; i++)
 			if (Player.Command("click icons:attack", TextWriter.Null) == null) HostSession.Do("frames 20"); else HostSession.Do("frames 5");
 		string victory = HostSession.Screen();

@@ -45,7 +45,7 @@ public class BlockMoveController : MonoBehaviour
 	void Update () 
 	{
 		if (m_state.isMoving) {
-			m_state.lerp = Mathf.Clamp01(m_state.lerp + (Time.fixedDeltaTime * WorldSpeed));
+			m_state.lerp = Mathf.Clamp01(m_state.lerp + (Time.deltaTime * WorldSpeed));
 			Vector3 pos = Vector3.Lerp(m_state.currentPosition, m_state.nextPosition, m_state.lerp);
 			
 			transform.localPosition = pos;
