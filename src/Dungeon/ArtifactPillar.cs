@@ -27,7 +27,7 @@ public class ArtifactPillar : AdventureDialog
 
     protected override void Choice(string choice)
     {
-        if (choice == "Ok")
+        if (choice == "Ok" && HasRequiredItems())
         {
             foreach (var item in RequiredItems)
             {
