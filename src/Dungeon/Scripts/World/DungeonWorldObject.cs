@@ -394,11 +394,11 @@ public class DungeonWorldObject : WorldObject
 	{
 		m_enoughHeroes = true;
 
-		if( DungeonType.Style.Settings.towers > 1)
+		if( NumTowers > 1)
 		{
 			// Need all parties to enter this level, if any are missing display a warning.
 			var candidates = Game.World.FindParties( Position);
-			if( candidates.Count < DungeonType.Style.Settings.towers)
+			if( candidates.Count < NumTowers)
 			{
 				m_enoughHeroes = false;
 			}
