@@ -426,10 +426,13 @@ namespace DungeonGenerator
             m_rooms.Add(room);
         }
 
-        public int ScoreRoom(Point loc, Room room)
+        public int ScoreRoom(Point loc, Room room, bool apart)
         {
             if (loc.X + room.Width > this.Width || loc.Y + room.Height > this.Height)
                 return int.MaxValue;
+
+            if (apart)
+                room.Location = loc;
 
             int score = 0;
 
@@ -504,7 +507,7 @@ namespace DungeonGenerator
             }
         }
 
-        public void PlaceRooms(int numRooms, int minW, int maxW, int minH, int maxH, float minWidthHeightRatio)
+        public void PlaceRooms(int numRooms, int minW, int maxW, int minH, int maxH, float minWidthHeightRatio, bool apart)
         {
             for (int i = 0; i < numRooms; i++)
             {
@@ -518,7 +521,7 @@ namespace DungeonGenerator
 
                 foreach (Point loc in Corridors)
                 {
-                    int score = ScoreRoom(loc, room);
+                    int score = ScoreRoom(loc, room, apart);
                     if (score < lowestScore)
                     {
                         lowestScore = score;
@@ -1888,7 +1891,7 @@ namespace DungeonGenerator
             map.PlaceRooms(RNG.Instance.Next(settings.rooms.minRooms, settings.rooms.maxRooms), 
                 settings.rooms.minSize, settings.rooms.maxSize,
                 settings.rooms.minSize, settings.rooms.maxSize,
-                settings.rooms.squareness);
+                settings.rooms.squareness, version > 2);
 
 
             map.Validate();

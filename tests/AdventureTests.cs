@@ -151,4 +151,14 @@ public class AdventureTests
 			Assert.All(map.SpecialCells, s => Assert.Contains(s.Location, reached));
 		}
 	}
+
+	/// A seeded crypt's rooms are placed apart, none over another.
+	[Fact]
+	public void TheRoomsOfASeededCryptDoNotOverlap()
+	{
+		var style = Resources.Load<DungeonStyle>("Dungeons/Styles/Crypt");
+		Map map = Map.Generate(12, 10, 5, Dungeon.DungeonVersion, style.Settings, style.DefaultMission.Settings,
+			new DungeonFloorSettings { entranceIsDoor = true }, style.Distribution, false, new Point(0, 0));
+		Assert.DoesNotContain(map.Rooms, r => map.Rooms.Any(o => o != r && Room.Overlaps(r, o)));
+	}
 }

@@ -33,7 +33,7 @@ public class DungeonPlayTests
 	[Fact]
 	public void ASummonTrapInADeadEndWithThePartyBehindSummonsTwoStepsAway()
 	{
-		var player = AdventureTests.EnterTheCave(1); // the entrance a dead end, open to the west only
+		var player = AdventureTests.EnterTheCave(10); // the entrance a dead end, open to the west only
 		Vector3 entrance = player.transform.position;
 		HostSession.Do("key W", "frames 30");
 		var trap = (Transform)Object.Instantiate(Resources.Load<Transform>("Dungeons/Prefabs/Summon Trap"), entrance, Quaternion.identity);

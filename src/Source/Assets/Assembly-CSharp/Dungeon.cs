@@ -8,7 +8,7 @@ using UnityEngine;
 
 public class Dungeon : MonoBehaviour
 {
-	public static int DungeonVersion = 2;
+	public static int DungeonVersion = 3;
 
 	public int Version = DungeonVersion;
 	public int Width = 16;
