@@ -27,6 +27,18 @@ public class GuildAndMapTests
 	}
 
 	[Fact]
+	public void AnEmptyHeroSlotPastTheTownsHeroesClickedToDismissEndsDismissing()
+	{
+		HostSession.Start();
+		HostSession.Do(HostSession.NewGame);
+		HostSession.Do("click WorldTiles:town_0", "frames 3", "click icons:ok", "frames 2", "click Crystal Hall(Clone)", "frames 2",
+			"click 176 192", "frames 2", "click icons:ok", "frames 2", "click Dismiss", "frames 2", "click 174 40", "frames 2");
+
+		Assert.Contains(") Dismiss", HostSession.Screen());
+		Assert.NotNull(Assert.Single(Game.World.Towns[0].Heroes));
+	}
+
+	[Fact]
 	public void TheWorldMapButtonDrawsTheTerrainObjectAndPartyMapsOverEachOther()
 	{
 		HostSession.Start();

@@ -198,7 +198,10 @@ public class GuildUI : BuildingDialogUI
 						else if (m_mode == UIMode.DismissHero)
 						{
 							// Dismiss this hero.
-							Town.Heroes[index] = null;
+							if (index < Town.Heroes.Count)
+							{
+								Town.Heroes[index] = null;
+							}
 							m_mode = UIMode.Default;
 						}
 						else
