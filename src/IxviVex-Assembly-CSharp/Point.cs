@@ -73,7 +73,7 @@ public struct Point : IComparable<Point>
 			return true; 
 		}
 
-		return p0.Y < p1.Y;
+		return p0.X == p1.X && p0.Y < p1.Y;
 	}
 
 	public static bool operator >(Point p0, Point p1)
@@ -83,7 +83,7 @@ public struct Point : IComparable<Point>
 			return true; 
 		}
 		
-		return p0.Y > p1.Y;
+		return p0.X == p1.X && p0.Y > p1.Y;
 	}
 
 	public static bool operator ==(Point p0, Point p1)
