@@ -53,6 +53,7 @@ public class XMLSerializer
 		catch (Exception e)
 		{
 			Debug.LogException(e);
+			throw;
 		}
 	}
 
