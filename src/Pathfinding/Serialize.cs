@@ -262,7 +262,9 @@ public static class Serialize
 			if(null != xmlType) {
 				XmlWriterEx.Write(writer, type, value);
 			} else {
+				writer.WriteStartElement(type.Name);
 				WriteObject(writer, type, value);
+				writer.WriteEndElement();
 			}
 		}
 	}
@@ -336,7 +338,7 @@ public static class Serialize
 			} else if(type.IsEnum) {
 				writer.WriteString(value.ToString());
 			} else if(type.IsPrimitive || type == typeof(string)) {
-				writer.WriteString(value.ToString());
+				writer.WriteString(null == value ? string.Empty : value.ToString());
 			} else {
 				WriteObject(writer, type, value);
 			}
