@@ -69,10 +69,10 @@ public class TrainerUI : MonoBehaviour
     {
         Comparison<TrainerSkill> comparison = (x,y) => {
             if (mode == SortMode.Ascending) {
-                return string.Compare(ColumnFormatter(column, x), ColumnFormatter(column, y));
+                return column.Name == "Cost" ? x.Cost.CompareTo(y.Cost) : string.Compare(ColumnFormatter(column, x), ColumnFormatter(column, y));
             }
             else {
-                return string.Compare(ColumnFormatter(column, y), ColumnFormatter(column, x));
+                return column.Name == "Cost" ? y.Cost.CompareTo(x.Cost) : string.Compare(ColumnFormatter(column, y), ColumnFormatter(column, x));
             }
         };
         items.Sort(comparison);
