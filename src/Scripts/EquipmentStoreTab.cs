@@ -69,7 +69,10 @@ public class EquipmentStoreTab : StoreBuildingTab
 
 			// If we cant show any heroes then theres nothing to enter equipment mode
 			if (m_heroes.Count == 0)
+			{
+				DrawEquipButton();
 				return;
+			}
 
 			// Get what item we want to buy
 			EquippableItem item = null;
@@ -156,6 +159,12 @@ public class EquipmentStoreTab : StoreBuildingTab
 			// Not in equipment mode, so show everything as normal
 			base.OnGUI();
 
+		DrawEquipButton();
+	}
+
+	// The button for switching between the store and the equipment screen
+	private void DrawEquipButton()
+	{
 		float w = GameUI.ButtonWidth; // The width of the button
 		bool enableEquip = !IsTown; // Equipping is not offered in a town
 		if (GameUI.Button(320 - w - GameUI.ButtonSpacing, GameUI.ButtonSpacing * 4 + GameUI.ButtonHeight * 3, m_equipButton, enableEquip ? GameUI.ButtonOptions.Normal : GameUI.ButtonOptions.Disabled))
