@@ -25,6 +25,7 @@ public class WorldGeneratorSettings
         ElevationScale = 0.3f;
         MoistureFrequency = 8;
         MoistureScale = 1;
+        NumIslands = 1;
     }
 
     public WorldGeneratorSettings(GameWorldSize worldSize)
@@ -535,6 +536,8 @@ class WorldGenerator
             float offsetX = (float)Math.Sin(angle) * x;
             float offsetY = (float)Math.Cos(angle) * y;
             Point p = new Point(computerWidth / 2 + (int)offsetX, computerHeight / 2 + (int)offsetY);
+            p.X = Mathf.Clamp(p.X, 0, computerWidth - 1);
+            p.Y = Mathf.Clamp(p.Y, 0, computerHeight - 1);
 
             //Make sure the point is on land, not taken and not too close to another mine
             while (terrain[p] == (byte)TerrainType.Water || existingPoints[p.X, p.Y] || mines.FindIndex(mp => PointEx.DistanceSqr(mp, p) < 4) != -1)
@@ -546,6 +549,8 @@ class WorldGenerator
                     offsetX = (float)Math.Sin(angle) * x;
                     offsetY = (float)Math.Cos(angle) * y;
                     p = new Point(computerWidth / 2 + (int)offsetX, computerHeight / 2 + (int)offsetY);
+                    p.X = Mathf.Clamp(p.X, 0, computerWidth - 1);
+                    p.Y = Mathf.Clamp(p.Y, 0, computerHeight - 1);
                 }
             }
             mines.Add(p);
