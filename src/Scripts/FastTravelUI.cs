@@ -60,8 +60,8 @@ public class FastTravelUI : BuildingDialogUI
 	private int CalculateCost(Town fromTown, Town toTown)
 	{
 		int dist = PointEx.Distance(fromTown.Position, toTown.Position);
-		Building stableA = fromTown.Buildings.Find(b => b.Type.Name == "Stables"); // The stable in the general town we are at
-		Building stableB = toTown.Buildings.Find(b => b.Type.Name == "Stables"); // The stable in the town the user clicked
+		Building stableA = fromTown.Buildings.Find(b => b != null && b.Type.Name == "Stables"); // The stable in the general town we are at
+		Building stableB = toTown.Buildings.Find(b => b != null && b.Type.Name == "Stables"); // The stable in the town the user clicked
 		int costPerTic = 50; // the base cost, for now its 50
 		int reduction = 0; // How much to reduce the cost in as a percentage
 

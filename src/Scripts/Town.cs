@@ -56,7 +56,7 @@ public class Town : WorldObject
     public WorldTownType TownType { get { return (WorldTownType)Type; } }
     public bool IsAvailable(BuildingType bt)
     {
-        if (bt.Unique && Buildings.Find(b => b.Type == bt) != null)
+        if (bt.Unique && Buildings.Find(b => b != null && b.Type == bt) != null)
         {
             return false;
         }
@@ -64,7 +64,7 @@ public class Town : WorldObject
         {
             foreach (BuildingType req in bt.Requires)
             {
-                if (Buildings.Find(b => b.Type == req) == null)
+                if (Buildings.Find(b => b != null && b.Type == req) == null)
                 {
                     return false;
                 }
@@ -118,7 +118,7 @@ public class Town : WorldObject
     public Building DestroyBuilding(Building building)
     {
         TownResources cost = building.Type.Costs[0];
-        for (int i = 1; i < building.Level; ++i)
+        for (int i = 1; i <= building.Level; ++i)
         {
             cost += building.Type.Costs[i];
         }
@@ -235,7 +235,10 @@ public class Town : WorldObject
         {
             foreach (Building building in Buildings)
             {
-                building.UpdateTurn();
+                if (building != null)
+                {
+                    building.UpdateTurn();
+                }
             }
         }
 	}

@@ -69,7 +69,7 @@ public class TownUI : MonoBehaviour {
     private void CheckFastTravel() {
         bool hasStables = false;
         foreach ( Town t in Game.World.Towns ) {
-            hasStables = hasStables || t.Buildings.Find( (b => b.Type.Name == "Stables" ) ) != null;
+            hasStables = hasStables || t.Buildings.Find( (b => b != null && b.Type.Name == "Stables" ) ) != null;
         }
         bool hasParty = Game.World.FindPartiesInTown( Town ).Count > 0;
         // Only enable travel if there is a party and stables for the trip

@@ -27,7 +27,7 @@ public class BuildingEnchanter : BuildingStore
                 if (!town.Owned)
                     continue;
 
-                var weaponsmith = town.Buildings.Find((b) => { return b.Type.Name == "Weaponsmith"; });
+                var weaponsmith = town.Buildings.Find((b) => { return b != null && b.Type.Name == "Weaponsmith"; });
 
                 if (weaponsmith != null)
                 {
@@ -48,7 +48,7 @@ public class BuildingEnchanter : BuildingStore
                     ((BuildingStore)weaponsmith).Inventory.Add(item);
                 }
 
-                var armorsmith = town.Buildings.Find((b) => { return b.Type.Name == "Armorsmith"; });
+                var armorsmith = town.Buildings.Find((b) => { return b != null && b.Type.Name == "Armorsmith"; });
 
                 if (armorsmith != null)
                 {
@@ -69,7 +69,7 @@ public class BuildingEnchanter : BuildingStore
                     ((BuildingStore)armorsmith).Inventory.Add(item);
                 }
 
-                var alchemist = town.Buildings.Find((b) => { return b.Type.Name == "Alchemist"; });
+                var alchemist = town.Buildings.Find((b) => { return b != null && b.Type.Name == "Alchemist"; });
 
                 if ( (alchemist != null) && (alchemist.Level >= 2) && (Level >= 2) )
                 {

@@ -75,7 +75,7 @@ public class StoreBuildingTab : BuildingTab
 			int totalMerchantsGuild = 0;
 			foreach (Town town in Game.World.Towns)
 			{
-				totalMerchantsGuild += town.Buildings.Sum(b => b.Type == storeType ? b.Level : 0);
+				totalMerchantsGuild += town.Buildings.Sum(b => b != null && b.Type == storeType ? b.Level : 0);
 			}
 
 			m_discount = (totalMerchantsGuild - store.Level) * 0.05f;

@@ -804,7 +804,8 @@ public class World
                 {
                     foreach (Building b in t.Buildings)
                     {
-                        b.NextWorldTurn(wp);
+                        if (b != null)
+                            b.NextWorldTurn(wp);
                     }
                 }
             }
