@@ -396,7 +396,7 @@ public class TurnManager : MonoBehaviour
                                                 var pc = p.GetComponent<PlayerController>();
                                                 if (!pc.enabled)
                                                 {
-                                                    playerController.enabled = true;
+                                                    pc.enabled = true;
                                                     m_battleManager.AddPlayerToBattle(p.gameObject, true, 50);
                                                 }
                                             }
@@ -576,6 +576,7 @@ public class TurnManager : MonoBehaviour
             Game.Inventory.AddRange(items);
         
         bool levelUp = false;
+        if (Dungeon.Instance != null)
         foreach (Transform player in Dungeon.Instance.Players)
         {
             Party party = null;
