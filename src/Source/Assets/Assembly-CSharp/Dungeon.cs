@@ -575,8 +575,12 @@ public class Dungeon : MonoBehaviour
                         selectedDoorNode.Edges[0].Edges.Remove(selectedDoorNode);
                         selectedDoorNode.Edges[1].Edges.Remove(selectedDoorNode);
 
+                        int removedIndex = map.Graph.CollapsedNodes.IndexOf(selectedDoorNode);
                         map.Graph.CollapsedNodes.Remove(selectedDoorNode);
-                        --i;
+                        if (removedIndex >= 0 && removedIndex < i)
+                        {
+                            --i;
+                        }
                     }
                 }
             }
@@ -1391,7 +1395,15 @@ public class Dungeon : MonoBehaviour
                         default:
                             {
                                 UnityEngine.Debug.LogError("Bad object " + type);
-                                return;
+                                reader.MoveToContent();
+                                while (reader.NodeType != XmlNodeType.EndElement)
+                                {
+                                    reader.Skip();
+                                    reader.MoveToContent();
+                                }
+                                reader.ReadEndElement();
+                                reader.MoveToContent();
+                                continue;
                             }
                     }
                 }
