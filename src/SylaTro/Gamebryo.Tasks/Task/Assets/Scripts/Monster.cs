@@ -172,10 +172,11 @@ public class MonsterWorldObject : WorldObject
             parties = Game.World.FindParties( Position );
 
             // force the selected one in front
-            if ( !parties.Contains( InteractingParty ) )
+            if ( parties.Contains( InteractingParty ) )
             {
-                parties[0] = InteractingParty;
+                parties.Remove( InteractingParty );
             }
+            parties.Insert( 0, InteractingParty );
         }
         else
         {
