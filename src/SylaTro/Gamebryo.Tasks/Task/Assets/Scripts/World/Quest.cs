@@ -113,7 +113,7 @@ public class QuestWorldObject : WorldObject
 
                 // find level
                 float heroSumLevel = InteractingParty.Party.ActiveMembers.Sum( c => c.Level );
-                float numHeroes = Mathf.Max( 1f, InteractingParty.Party.NumActiveMembers - 1 );
+                float numHeroes = Mathf.Max( 1f, InteractingParty.Party.NumActiveMembers );
 
                 int avgPartyLevel = Mathf.CeilToInt( heroSumLevel / ( float )numHeroes );
                 Debug.Log( "AVG PARTY LEVEL " + avgPartyLevel );
