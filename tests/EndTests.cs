@@ -148,4 +148,15 @@ public class EndTests
 		Assert.Equal(90061, kept.TimePlayed);
 		Assert.Equal(3, kept.HeroesKilled);
 	}
+
+	[Fact]
+	public void AStartWhoseKeptWizardStatsAreCutShortBeginsThemAfresh()
+	{
+		HostSession.Start();
+		File.WriteAllText("hoblcfg", "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<UniverseData>\n   <WizardStats>");
+		PlayerLoop.Reset();
+		Player.Start(Path.Combine(Directory.GetCurrentDirectory(), "data"));
+		Game.AdjustWizardStat("FragmentsSaved", 1);
+		Assert.Equal(1, FlowController.WizardStats[Game.Wizard].GetValue("FragmentsSaved"));
+	}
 }

@@ -163,6 +163,10 @@ public class FlowController : MonoBehaviour {
 		} catch (Exception e) {
 			Debug.LogException(e);
 		}
+		if (null == Universe) {
+			Universe = new UniverseData();
+			Universe.Create();
+		}
 	}
 
 	private AudioSource[] m_audioSources;
@@ -229,8 +233,6 @@ public class FlowController : MonoBehaviour {
 			if (!this.m_fading && m_currentSource != -1 && !m_audioSources[m_currentSource].isPlaying) {
 				Debug.Log("SONG " + m_currentSource + " DONE");
 				ChooseNextSong();
-				int song = (int)((DateTime.Now.Millisecond / 10) % m_songs.Count);
-				ChangeSong(m_songs[song]);
 			}
 		}
 	}
