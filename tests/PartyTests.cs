@@ -72,4 +72,20 @@ public class PartyTests
 		Assert.Equal("Brina", loaded.Members[2].Name);
 		Assert.Equal("Mage", loaded.Members[2].Class.name);
 	}
+
+	[Fact]
+	public void AHeroSavedWithASkillThatIsNoLongerThereLoadsWithoutItAndSavesAgain()
+	{
+		var hero = Character.CreatePlayer(Classes().Classes.First(c => c.name == "Fighter"), 1);
+		var text = new StringBuilder();
+		using (var writer = XmlWriter.Create(text))
+			writer.Write(hero);
+		Character loaded;
+		using (var reader = XmlReader.Create(new StringReader(text.ToString().Replace("<SkillList><ArrayOfString>", "<SkillList><ArrayOfString><string>Whirlwind</string>"))))
+			loaded = reader.Read<Character>();
+
+		Assert.Equal(hero.Skills, loaded.Skills);
+		using (var writer = XmlWriter.Create(new StringBuilder()))
+			writer.Write(loaded);
+	}
 }

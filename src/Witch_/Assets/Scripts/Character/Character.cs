@@ -250,6 +250,7 @@ public class SkillList : IXmlSerializable
         List<string> skills = XmlReaderEx.Read<List<string>>(reader);
         FixSkillNames(skills);
         Skills = skills.ConvertAll<Skill>(skill => System.Array.Find(Skill.GetSkills(), s => s.Name == skill));
+        Skills.RemoveAll(s => s == null);
     }
 
     public void WriteXml(XmlWriter writer)
