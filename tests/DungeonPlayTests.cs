@@ -41,4 +41,20 @@ public class DungeonPlayTests
 		HostSession.Do("frames 1", "key S", "frames 30");
 		Assert.Contains("Trap Sprung, Monsters!", HostSession.Screen());
 	}
+
+	[Fact]
+	public void AMonsterAboveTheScaleBaseLevelGrowsItsDefenseFromItsOwnDefense()
+	{
+		var saved = Game.Difficulty;
+		Game.Difficulty = new DifficultySetting { MonsterScaleBaseLevel = 8, MonsterLevelStatsScale = 0.5f, MonsterStatsScale = 2f };
+		try
+		{
+			var goblin = Monster.CreateMonster(Resources.Load<MonsterClass>("Classes/Monsters/Goblin"));
+			goblin.Level = 18; // ten levels over the base: each stat grows by five times itself, then doubles
+			CreatureState stats = goblin.ApplyDifficultyToStats(new CreatureState { MaxHP = 10, Attack = 30, Defense = 5 });
+			Assert.Equal(360, stats.Attack);
+			Assert.Equal(60, stats.Defense);
+		}
+		finally { Game.Difficulty = saved; }
+	}
 }

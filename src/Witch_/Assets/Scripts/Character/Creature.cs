@@ -468,7 +468,7 @@ public class Creature : IXmlSerializable
         stats.Attack += Mathf.FloorToInt(stats.Attack * levelDif);
         stats.Attack = (int)(stats.Attack * statScale);
 
-        stats.Defense += Mathf.FloorToInt(stats.Attack * levelDif * statScale);
+        stats.Defense += Mathf.FloorToInt(stats.Defense * levelDif);
         stats.Defense = (int)(stats.Defense * statScale);
 
         return stats;
