@@ -115,6 +115,7 @@ public class CharacterSelectTab : BuildingTab
                     CharacterSelected(hero);
 
                     UpdateCharacterList();
+                    GameUI.EndGroup();
                     return;
                 }
 
