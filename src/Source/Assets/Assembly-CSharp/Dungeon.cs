@@ -1329,12 +1329,12 @@ public class Dungeon : MonoBehaviour
 
                 reader.ReadEndElement();
 
-                var t = monsterType == 1 ? BossMonsterParty : MonsterParty;
+                var t = monsterType == MonsterGroup.Boss ? BossMonsterParty : MonsterParty;
                 PartyComponent party = SpawnMonsterGroup(t, monsterTransform, position, rotation, monsterLevels, monsterTypes);
                 MonsterController[] monsters2 = party.GetComponentsInChildren<MonsterController>();
                 foreach (MonsterController mc in monsters2)
                 {
-                    mc.IsBoss = monsterType == 1;
+                    mc.IsBoss = monsterType == MonsterGroup.Boss;
                 }
             }
             reader.ReadEndElement();
