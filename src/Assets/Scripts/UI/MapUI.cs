@@ -165,7 +165,7 @@ public class MapUI : MonoBehaviour {
 			}
 			
 			DungeonGenerator.Cell c = map[location];
-			int grwb = 15;
+			int wallMask = 15;
 			
 			int open = 0;
 			int opened = 0;
@@ -219,9 +219,9 @@ public class MapUI : MonoBehaviour {
 				}
 			}
 			
-			int idx = (c.Walls & ~(open | opened) & 15) & grwb;
-			idx += (open & grwb) << 4;
-			idx += (opened & grwb) << 8;
+			int idx = (c.Walls & ~(open | opened) & 15) & wallMask;
+			idx += (open & wallMask) << 4;
+			idx += (opened & wallMask) << 8;
 			
 			DrawIcon(m_iconMapping[idx], location);
 		}

@@ -2187,11 +2187,11 @@ public class Dungeon : MonoBehaviour
     MonsterClass SelectMonster(int monsterLevel)
     {
         IEnumerable<MonsterClass> potentialMonsterTypes = Style.MonsterSet.Monsters.Where(m => m != null && m.Level <= monsterLevel);
-        int cshm = 0;
-        while (potentialMonsterTypes.Count() == 0 && cshm < 5)
+        int tries = 0;
+        while (potentialMonsterTypes.Count() == 0 && tries < 5)
         {
             monsterLevel += 2;
-            cshm++;
+            tries++;
             potentialMonsterTypes = Style.MonsterSet.Monsters.Where(m => m != null && m.Level <= monsterLevel);
         }
 
