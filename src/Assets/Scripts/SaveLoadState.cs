@@ -302,8 +302,7 @@ public class SaveLoadXml
 				{
 					sw.WriteLine(info);
 
-					byte[] outly = mem.ToArray();
-					string xmlData = System.Text.Encoding.UTF8.GetString(outly);
+					string xmlData = System.Text.Encoding.UTF8.GetString(mem.ToArray());
 					sw.Write(xmlData);
 
 					sw.Flush();
