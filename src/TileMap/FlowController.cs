@@ -179,7 +179,7 @@ public class FlowController : MonoBehaviour {
 	private void ChooseNextSong() {
 		int song = 0;
 		do {
-			song = (int)((DateTime.Now.Millisecond / 10) % m_songs.Count);
+			song = (DateTime.Now.Millisecond / 10) % m_songs.Count;
 		} while (m_songs.Count > 1 && m_lastSong == song);
 		Debug.Log("Changing Song: " + m_lastSong + " to " + song);
 		m_lastSong = song;

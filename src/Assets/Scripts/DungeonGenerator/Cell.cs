@@ -30,13 +30,13 @@ namespace DungeonGenerator
         public bool HasDoor(Direction dir)
         {
             int flag = 1 << (int)dir;
-            return (flag == (int)(Doors & flag));
+            return (flag == (Doors & flag));
         }
 
         public bool HasWall(Direction dir)
         {
             int flag = 1 << (int)dir;
-            return (flag == (int)(Walls & flag));
+            return (flag == (Walls & flag));
         }
 
         public void SetDoor(Direction dir)

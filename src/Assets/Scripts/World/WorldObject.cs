@@ -179,7 +179,7 @@ public class WorldObject : WorldEntity
 	{
 		base.WriteXml(writer);
 
-		writer.Write(((WorldObjectType)Type).Name);
+		writer.Write(Type.Name);
 		writer.Write(Alive);
 		writer.Write(Name);
 		writer.Write(Icon);

@@ -139,7 +139,7 @@ public class Quest : IXmlSerializable {
     }
 
     public virtual void WriteXml(XmlWriter writer) {
-        writer.Write((Type as QuestType).name);
+        writer.Write(Type.name);
         writer.Write(Completed);
         writer.Write(Start);
         writer.Write(End);

@@ -2237,7 +2237,7 @@ public class Dungeon : MonoBehaviour
         Transform spawnTransform = Instantiate(monsterParty, position, rotation) as Transform;
         spawnTransform.parent = parentTransform;
 
-        PartyComponent party = spawnTransform.gameObject.AddComponent<PartyComponent>() as PartyComponent;
+        PartyComponent party = spawnTransform.gameObject.AddComponent<PartyComponent>();
 
         party.Party = new Party();
         int numMonsters = monsterLevels.Count;

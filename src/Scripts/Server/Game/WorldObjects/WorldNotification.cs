@@ -40,8 +40,8 @@ public class WorldNotification : WorldEntity
     {
         base.ReadXml(reader);
 
-        Type = (WorldNotificationType)reader.Read<WorldNotificationType>();
-        State = (WorldNotificationState)reader.Read<WorldNotificationState>();
+        Type = reader.Read<WorldNotificationType>();
+        State = reader.Read<WorldNotificationState>();
     }
 
     public override void WriteXml(XmlWriter writer)
