@@ -16,13 +16,13 @@ public class CameraRatioEnforcer : MonoBehaviour {
 
     [ContextMenu("Set Viewport")]
     private void SetViewport() {
-        int scaX = Screen.width / (int) 320;
-        int scaY = Screen.height / (int) 240;
+        int scaX = Screen.width / (int)GameUI.ScreenWidth;
+        int scaY = Screen.height / (int)GameUI.ScreenHeight;
         //calibrate the game to the lowest integer value...
         int sca = Mathf.Min(scaX, scaY);
         //get the right scale value for the viewport
-        float scaleNumX = (320f * sca) / Screen.width;
-        float scaleNumY = (240f * sca) / Screen.height;
+        float scaleNumX = (GameUI.ScreenWidth * sca) / Screen.width;
+        float scaleNumY = (GameUI.ScreenHeight * sca) / Screen.height;
         //calculate how much the screen is off-centre
         float normX = (1.0f - scaleNumX) * 0.5f;
         float normY = (1.0f - scaleNumY) * 0.5f;
