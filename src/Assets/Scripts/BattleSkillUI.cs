@@ -193,7 +193,7 @@ public class BattleSkillUI : BattleMenuUI<Skill>
             foreach (Skill skill in m_items)
             {
                 char key = GetKey(skill);
-                if (key != 0 && Event.current.character == key)
+                if (key != 0 && char.ToUpperInvariant(Event.current.character) == key)
                 {
                     Event.current.Use();
                     Event.current.type = EventType.Ignore; // Use doesn't always work.

@@ -113,7 +113,7 @@ public class BattleItemUI : BattleMenuUI<Item>
 				char key = GetKey( item );
 
 				// Matches event?
-				if ( '\0' != key && Event.current.character == key && item )
+				if ( '\0' != key && char.ToUpperInvariant( Event.current.character ) == key && item )
 				{
 					Event.current.Use();
 
