@@ -40,6 +40,10 @@ public class MultiSkill : Skill {
                         skill.GetTargeting(executor), targets);
                 }
             }
+            if (null == manager) {
+                skill.Execute(manager, skillLevel, executor, overriddenTargets, silent);
+                continue;
+            }
             BattleEventSkill skillEvent = new BattleEventSkill(executor, skillLevel, overriddenTargets, skill, true);
             manager.AddEvent(skillEvent, -1);
             if (null != DelayAction) {
